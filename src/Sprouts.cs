@@ -160,6 +160,11 @@ namespace Ellavex.ValhAllFlora
     }
   }
 
+  /// <summary>
+  /// The build menu's plant tags; each value is its index in PlantGroups.Keys.
+  /// </summary>
+  internal enum PlantGroup { Agriculture, Forestry, Decoration }
+
   internal static class PlantGroups
   {
     internal static readonly string[] Keys = { "agriculture", "forestry", "decoration" };
