@@ -417,7 +417,7 @@ namespace Ellavex.ValhAllFlora
             return Policy.Decide(piece.m_enabled, p.NoCostCheat(), Plugin.ShowAll.Value, global || Ingredients(p, piece), global || VisitedRegion(p, Region(piece)));
         }
 
-        internal static bool Locked(Player p, Piece piece) => Planting(piece) && p && Access(p, piece) is Policy.Access.Reject or Policy.Access.Undiscovered;
+        internal static bool Locked(Player p, Piece piece) => Planting(piece) && p && Access(p, piece) is Policy.Access.Hidden or Policy.Access.Preview;
 
         internal static string Reason(Player p, Piece piece)
         {
@@ -479,12 +479,15 @@ namespace Ellavex.ValhAllFlora
         /// pieces already present, which prevents duplicates. Category All goes to every list, and
         /// an out-of-range category is skipped.
         /// </summary>
+        [HarmonyPostfix, HarmonyPatch(typeof(Player), "UpdateAvailablePiecesList")]
+        static void Available(Player __instance) { if (Cultivating(__instance)) Filter(Catalogue.Tool, __instance, Catalogue.Tool.m_availableCategories); }
+
         internal static void Filter(PieceTable table, Player player, List<List<Piece>> categories)
         {
             foreach (var o in table.m_pieces)
                 if (o && o.TryGetComponent(out Piece piece) && Planting(piece))
                 {
-                    if (Access(player, piece) is Policy.Access.Reject)
+                    if (Access(player, piece) is Policy.Access.Hidden)
                     {
                         if (table.m_availablePieces.Remove(piece))
                             foreach (var list in categories) list.Remove(piece);
