@@ -73,6 +73,18 @@ public sealed partial class Plugin : BaseUnityPlugin
   internal static string Text(string token) => Localization.instance.Localize($"$wg_{token}");
 
   /// <summary>
+  /// Puts the label table's texts in the game's selected language, English when it is not one of
+  /// the table's, and the extra recipes' names (French for French, else English) into the game's
+  /// localization.
+  /// </summary>
+  internal static void Translate()
+  {
+    int index = Math.Max(0, Array.IndexOf(Lexicon.Languages, Localization.instance.GetSelectedLanguage()));
+    foreach (var label in Lexicon.Labels) Localization.instance.AddWord(label.Key, label.Value[index]);
+    foreach (var crop in Recipes.Where(r => r.Extra)) Localization.instance.AddWord(crop.Token, index == 1 ? crop.French : crop.English);
+  }
+
+  /// <summary>
   /// Runs every frame in this order: live updates, then at most what Catalogue.RenderNext does for
   /// one frame, then the panel.
   /// </summary>
@@ -229,6 +241,7 @@ public sealed partial class Plugin : BaseUnityPlugin
     Languages.Load();
     Live.Start();
     Translate();
+    Localization.OnLanguageChange += Translate;
     new Harmony(Guid).PatchAll(typeof(Plugin).Assembly);
   }
 
