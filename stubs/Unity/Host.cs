@@ -1,0 +1,91 @@
+// Stand-in host control (not part of Unity): drives frames, input, raycast aim, IMGUI clicks/typing and exposes what was drawn.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.Rendering;
+
+namespace StandIn
+{
+    public static class Host
+    {
+        static readonly List<KeyCode> s_pressed = new List<KeyCode>();
+        static readonly List<KeyCode> s_released = new List<KeyCode>();
+        static readonly List<string> s_log = new List<string>();
+        static readonly List<Exception> s_exceptions = new List<Exception>();
+
+        public static bool ThrowExceptions { get; set; }
+        public static IReadOnlyList<string> Log => s_log;
+        public static IReadOnlyList<Exception> Exceptions => s_exceptions;
+        public static void ClearLog() { s_log.Clear(); s_exceptions.Clear(); }
+        internal static void RecordLog(LogType type, string text) => s_log.Add(text);
+        internal static void RecordException(Exception e) { if (e != null) s_exceptions.Add(e); }
+
+        public static int ScreenWidth { get => Screen.width; set => Screen.width = value; }
+        public static int ScreenHeight { get => Screen.height; set => Screen.height = value; }
+        public static GraphicsDeviceType DeviceType { get => SystemInfo.graphicsDeviceType; set => SystemInfo.graphicsDeviceType = value; }
+        public static void Seed(int seed) => UnityEngine.Random.InitState(seed);
+
+        public static void Frame(float seconds = 0.02f)
+        {
+            Time.unscaledDeltaTime = seconds;
+            Time.deltaTime = seconds * Time.timeScale;
+            Time.time += Time.deltaTime;
+            Time.unscaledTime += seconds;
+            Time.frameCount++;
+            Input.s_down.Clear(); Input.s_up.Clear();
+            foreach (var k in s_pressed) Input.s_down.Add(k);
+            foreach (var k in s_released) Input.s_up.Add(k);
+            var key = s_pressed.Count > 0 ? s_pressed[0] : KeyCode.None;
+            s_pressed.Clear(); s_released.Clear();
+            try
+            {
+                Engine.RunDelayedDestroys();
+                Engine.RunStarts();
+                Engine.Broadcast("Update");
+                Engine.RunInvokes();
+                Engine.Broadcast("LateUpdate");
+                GuiPass.BeginPass();
+                Event.current = key != KeyCode.None ? new Event { type = EventType.KeyDown, keyCode = key } : new Event { type = EventType.Repaint };
+                try { Engine.Broadcast("OnGUI"); }
+                finally { Event.current = null; GuiPass.EndPass(); }
+            }
+            finally { Input.s_down.Clear(); Input.s_up.Clear(); }
+        }
+        public static void Frames(int count, float seconds = 0.02f) { for (int i = 0; i < count; i++) Frame(seconds); }
+
+        public static void Press(KeyCode key) => s_pressed.Add(key);
+        public static void Hold(KeyCode key) => Input.s_held.Add(key);
+        public static void Release(KeyCode key) { if (Input.s_held.Remove(key)) s_released.Add(key); }
+        public static void Aim(Collider collider) => Physics.s_aim = collider;
+        public static void Click(string text, int nth = 0) => GuiPass.s_pendingClicks.Add(new GuiPass.ClickRequest { text = text, skip = Math.Max(0, nth) });
+        public static void Type(string after, string text) => GuiPass.s_pendingTypes.Add(new GuiPass.TypeRequest { after = after ?? "", text = text });
+
+        public static IReadOnlyList<string> Controls => GuiPass.s_controls;
+        public static IReadOnlyList<string> Unmatched => GuiPass.s_unmatched;
+        public static bool Shows(string fragment) => GuiPass.s_controls.Any(c => c.Contains(fragment));
+        public static void Print()
+        {
+            Console.WriteLine("---- OnGUI controls (" + GuiPass.s_controls.Count + ") ----");
+            foreach (var c in GuiPass.s_controls) Console.WriteLine(c);
+        }
+
+        public static IReadOnlyList<Graphics.DrawCall> DrawCalls => Graphics.s_calls;
+        public static void ClearDrawCalls() => Graphics.s_calls.Clear();
+
+        public static GameObject[] Roots => Engine.Roots();
+        public static GameObject Find(string path)
+        {
+            if (string.IsNullOrEmpty(path)) return null;
+            int slash = path.IndexOf('/');
+            string head = slash < 0 ? path : path.Substring(0, slash);
+            foreach (var root in Engine.Roots().Where(r => r.name == head))
+            {
+                if (slash < 0) return root;
+                var t = root.transform.Find(path.Substring(slash + 1));
+                if (t) return t.gameObject;
+            }
+            return null;
+        }
+    }
+}
