@@ -19,11 +19,11 @@ namespace UnityEngine
         internal int m_id = NextId();
         internal static int NextId() => System.Threading.Interlocked.Increment(ref s_nextId);
         internal bool m_destroyed;
-        internal string m_name = "";
+        internal string m_objectName = "";
         public HideFlags hideFlags { get; set; }
         public string name { get => GetName(); set => SetName(value); }
-        internal virtual string GetName() => m_name;
-        internal virtual void SetName(string v) => m_name = v ?? "";
+        internal virtual string GetName() => m_objectName;
+        internal virtual void SetName(string v) => m_objectName = v ?? "";
         public int GetInstanceID() => m_id;
         internal virtual Object CloneAsset() => (Object)MemberwiseClone();
         internal static bool IsNull(Object o) => ReferenceEquals(o, null) || o.m_destroyed;
@@ -77,7 +77,7 @@ namespace UnityEngine
         public GameObject(string name) : this(name, new Type[0]) { }
         public GameObject(string name, params Type[] components)
         {
-            m_name = name ?? "";
+            m_objectName = name ?? "";
             components = components ?? new Type[0];
             Engine.Register(this);
             var tr = components.Any(t => t != null && typeof(RectTransform).IsAssignableFrom(t)) ? new RectTransform() : new Transform();
@@ -86,7 +86,7 @@ namespace UnityEngine
         }
         internal GameObject(string name, Transform transform)
         {
-            m_name = name ?? "";
+            m_objectName = name ?? "";
             Engine.Register(this);
             Engine.Attach(this, transform);
         }
@@ -181,8 +181,8 @@ namespace UnityEngine
         internal GameObject m_go;
         public GameObject gameObject => m_go;
         public Transform transform => m_go?.m_transform;
-        internal override string GetName() => m_go != null ? m_go.name : m_name;
-        internal override void SetName(string v) { if (m_go != null) m_go.name = v; else m_name = v; }
+        internal override string GetName() => m_go != null ? m_go.name : m_objectName;
+        internal override void SetName(string v) { if (m_go != null) m_go.name = v; else m_objectName = v; }
         public string tag { get => m_go.tag; set => m_go.tag = value; }
         public bool CompareTag(string t) => m_go.CompareTag(t);
         public T GetComponent<T>() => m_go.GetComponent<T>();
@@ -210,21 +210,21 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        internal bool m_enabled = true;
+        internal bool m_behaviourEnabled = true;
         public bool enabled
         {
-            get => m_enabled;
+            get => m_behaviourEnabled;
             set
             {
-                if (m_enabled == value) return;
-                m_enabled = value;
+                if (m_behaviourEnabled == value) return;
+                m_behaviourEnabled = value;
                 if (this is MonoBehaviour mb && !m_destroyed && m_go != null && m_go.activeInHierarchy)
                 {
                     if (value) Engine.Enable(mb); else Engine.Disable(mb);
                 }
             }
         }
-        public bool isActiveAndEnabled => !m_destroyed && m_enabled && m_go != null && m_go.activeInHierarchy;
+        public bool isActiveAndEnabled => !m_destroyed && m_behaviourEnabled && m_go != null && m_go.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour

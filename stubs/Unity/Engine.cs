@@ -73,7 +73,7 @@ namespace UnityEngine
             {
                 mb.m_awoken = true;
                 Send(mb, "Awake");
-                if (!mb.m_destroyed && mb.m_enabled && go.activeInHierarchy) Enable(mb);
+                if (!mb.m_destroyed && mb.m_behaviourEnabled && go.activeInHierarchy) Enable(mb);
             }
             return c;
         }
@@ -146,7 +146,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) return;
                 if (c.m_destroyed || !(c is MonoBehaviour mb)) continue;
                 if (!mb.m_awoken) { mb.m_awoken = true; Send(mb, "Awake"); }
-                if (!mb.m_destroyed && mb.m_enabled && go.activeInHierarchy) Enable(mb);
+                if (!mb.m_destroyed && mb.m_behaviourEnabled && go.activeInHierarchy) Enable(mb);
             }
             foreach (var child in go.m_transform.m_children.ToArray())
                 if (!child.m_destroyed && child.m_go.m_activeSelf) Activate(child.m_go);
@@ -219,13 +219,13 @@ namespace UnityEngine
                 var copy = original.CloneAsset();
                 copy.m_id = Object.NextId();
                 copy.m_destroyed = false;
-                copy.m_name = original.m_name + "(Clone)";
+                copy.m_objectName = original.m_objectName + "(Clone)";
                 return copy;
             }
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component src, Component dst)>();
             var root = CloneTree(srcRoot, map, pairs);
-            root.m_name = srcRoot.name + "(Clone)";
+            root.m_objectName = srcRoot.name + "(Clone)";
             foreach (var (src, dst) in pairs) CopyFields(src, dst, map);
             var rt = root.m_transform; var st = srcRoot.m_transform;
             if (parent != null) { rt.m_parent = parent; parent.m_children.Add(rt); }
@@ -253,14 +253,14 @@ namespace UnityEngine
                 ? new RectTransform { m_anchorMin = srt.m_anchorMin, m_anchorMax = srt.m_anchorMax, m_pivot = srt.m_pivot, m_sizeDelta = srt.m_sizeDelta, m_anchoredPosition = srt.m_anchoredPosition }
                 : new Transform();
             tr.m_localPosition = st.m_localPosition; tr.m_localRotation = st.m_localRotation; tr.m_localScale = st.m_localScale;
-            var go = new GameObject(src.m_name, tr) { layer = src.layer, tag = src.tag, hideFlags = src.hideFlags, isStatic = src.isStatic };
+            var go = new GameObject(src.m_objectName, tr) { layer = src.layer, tag = src.tag, hideFlags = src.hideFlags, isStatic = src.isStatic };
             go.m_activeSelf = src.m_activeSelf;
             map[src] = go; map[st] = tr;
             foreach (var c in src.m_components)
             {
                 if (c.m_destroyed || c is Transform) continue;
                 var copy = Create(c.GetType(), go);
-                if (c is Behaviour b) ((Behaviour)copy).m_enabled = b.m_enabled;
+                if (c is Behaviour b) ((Behaviour)copy).m_behaviourEnabled = b.m_behaviourEnabled;
                 map[c] = copy;
                 pairs.Add((c, copy));
             }

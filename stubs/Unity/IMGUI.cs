@@ -109,7 +109,7 @@ namespace UnityEngine
     public sealed class GUISkin : ScriptableObject
     {
         readonly Dictionary<string, GUIStyle> m_custom = new Dictionary<string, GUIStyle>();
-        public GUISkin() { m_name = "StandIn Skin"; }
+        public GUISkin() { m_objectName = "StandIn Skin"; }
         public Font font { get; set; } = new Font("Arial");
         public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
         public GUIStyle label { get; set; } = new GUIStyle { name = "label", wordWrap = true };

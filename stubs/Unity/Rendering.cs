@@ -126,7 +126,7 @@ namespace UnityEngine
         Vector2[] m_uv = new Vector2[0];
         Color[] m_colors = new Color[0];
         List<int[]> m_submeshes = new List<int[]> { new int[0] };
-        public Mesh() { m_name = ""; }
+        public Mesh() { m_objectName = ""; }
         public bool isReadable => true;
         public Rendering.IndexFormat indexFormat { get; set; }
         public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set => m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
@@ -199,7 +199,7 @@ namespace UnityEngine
     {
         static readonly Dictionary<string, Shader> s_known = new Dictionary<string, Shader>();
         public static readonly List<string> Available = new List<string> { "Standard", "Unlit/Color", "Unlit/Texture", "Sprites/Default", "UI/Default", "Hidden/Internal-Colored", "Legacy Shaders/Diffuse" };
-        Shader(string n) { m_name = n; }
+        Shader(string n) { m_objectName = n; }
         public static Shader Find(string name)
         {
             if (name == null || !Available.Contains(name)) return null;
@@ -214,10 +214,10 @@ namespace UnityEngine
     public class Material : Object
     {
         readonly Dictionary<string, object> m_props = new Dictionary<string, object>();
-        public Material(Shader shader) { this.shader = shader; m_name = ""; }
+        public Material(Shader shader) { this.shader = shader; m_objectName = ""; }
         public Material(Material source)
         {
-            shader = source.shader; m_name = source.name; renderQueue = source.renderQueue;
+            shader = source.shader; m_objectName = source.name; renderQueue = source.renderQueue;
             foreach (var kv in source.m_props) m_props[kv.Key] = kv.Value;
         }
         public Shader shader { get; set; }
@@ -275,7 +275,7 @@ namespace UnityEngine
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
         {
-            base.width = width; base.height = height; format = textureFormat; m_name = "";
+            base.width = width; base.height = height; format = textureFormat; m_objectName = "";
             m_pixels = Enumerable.Repeat(new Color(1, 1, 1, 1), Math.Max(0, width * height)).ToArray();
         }
         public TextureFormat format { get; }
@@ -311,7 +311,7 @@ namespace UnityEngine
         public Rect textureRect => rect;
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, m_name = "" };
+            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, m_objectName = "" };
     }
 
     public struct LOD
@@ -393,8 +393,8 @@ namespace UnityEngine
     public enum FontStyle { Normal = 0, Bold = 1, Italic = 2, BoldAndItalic = 3 }
     public sealed class Font : Object
     {
-        public Font() { m_name = ""; }
-        public Font(string name) { m_name = name ?? ""; }
+        public Font() { m_objectName = ""; }
+        public Font(string name) { m_objectName = name ?? ""; }
         public string[] fontNames { get; set; } = new string[0];
         public int fontSize { get; private set; }
         public bool dynamic => true;

@@ -517,7 +517,7 @@ namespace TMPro
     {
         public Font sourceFontFile { get; set; }
         public List<TMP_FontAsset> fallbackFontAssetTable { get; set; } = new List<TMP_FontAsset>();
-        public static TMP_FontAsset CreateFontAsset(Font font) => new TMP_FontAsset { sourceFontFile = font, m_name = font ? font.name : "" };
+        public static TMP_FontAsset CreateFontAsset(Font font) => new TMP_FontAsset { sourceFontFile = font, m_objectName = font ? font.name : "" };
     }
 
     public abstract class TMP_Text : MaskableGraphic

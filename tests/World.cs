@@ -1,0 +1,82 @@
+// Starts the plug-in once per test run as the example does, over a config folder holding an older
+// WildGrove config and flora file, so the start imports and migrates them; and places, aims and undoes
+// settings as a player or admin would.
+using System;
+using System.IO;
+using System.Linq;
+using BepInEx.Configuration;
+using Example;
+using StandIn;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    static class World
+    {
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "ValhAllFlora-tests-" + Guid.NewGuid().ToString("N"), "config");
+        public static readonly GameObject Ground;
+
+        static World()
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, "Ellavex.WildGrove.cfg"),
+                "[Garden]\nCanRemoveFlora = false\n\n[Recipe costs]\nBush01 = 3\nBirch1 = 7\nBeech1 = 5\n");
+            File.WriteAllText(Path.Combine(Folder, "Ellavex.WildGrove.flora.txt"), "Beech1|Model|Wood|3|Beech log|Bûche de hêtre\n");
+            Host.ThrowExceptions = true;
+            Scene.Load(Folder, seasons: true, hammer: true);
+            Scene.Start();
+            Ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("terrain") };
+            Ground.AddComponent<BoxCollider>();
+            Host.Frame();
+        }
+
+        public static Player Player => Scene.Player;
+        public static PieceTable Tool => Scene.Cultivator.m_itemData.m_shared.m_buildPieces;
+        public static Piece Piece(string name) => Tool.m_pieces.Concat(Scene.Hammer.m_itemData.m_shared.m_buildPieces.m_pieces).First(p => p.name == name).GetComponent<Piece>();
+
+        /// <summary>Sets an entry for one test; disposing puts the old value back and lets the plug-in refresh.</summary>
+        public static IDisposable Set<T>(ConfigEntry<T> entry, T value)
+        {
+            var old = entry.Value;
+            entry.Value = value;
+            Host.Frame();
+            return new Undo(() => { entry.Value = old; Host.Frame(); });
+        }
+
+        /// <summary>Selects the piece, aims at the ground at the point and clicks, as a player places it.</summary>
+        public static GameObject Place(string piece, Vector3 at)
+        {
+            Ground.transform.position = at;
+            Host.Aim(Ground.GetComponent<Collider>());
+            Player.SetSelectedPiece(Piece(piece));
+            Host.Frame();
+            var before = Host.Roots.ToHashSet();
+            Host.Press(KeyCode.Mouse0);
+            Host.Frame();
+            return Host.Roots.FirstOrDefault(o => !before.Contains(o) && o.name == piece + "(Clone)");
+        }
+
+        /// <summary>Aims at the object and presses the remove key; true when it is gone.</summary>
+        public static bool Remove(GameObject target)
+        {
+            Host.Aim(target.GetComponent<Collider>() ?? target.GetComponentInChildren<Collider>());
+            Host.Press(KeyCode.Mouse1);
+            Host.Frame();
+            return !target;
+        }
+
+        /// <summary>The item stacks lying in the world, by item name.</summary>
+        public static int Dropped(string item) => UnityEngine.Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None)
+            .Where(d => Utils.GetPrefabName(d.gameObject) == item).Sum(d => d.m_itemData.m_stack);
+
+        sealed class Undo : IDisposable
+        {
+            readonly Action undo;
+            public Undo(Action undo) => this.undo = undo;
+            public void Dispose() => undo();
+        }
+    }
+}
