@@ -63,14 +63,18 @@ namespace Jotunn.Entities
         }
 
         /// <summary>This process is the server: a package for the server peer runs the server handler
-        /// (sent by the local peer), one for another peer its client handler.</summary>
+        /// (sent by the local peer, with the server's admin rights), one for another peer its client handler.</summary>
         public void SendPackage(long target, ZPackage package)
         {
             var serverPeer = ZNet.instance.GetServerPeer();
             var handler = serverPeer != null && target == serverPeer.m_uid ? server : client;
             if (handler == null) return;
             package.SetPos(0);
-            Run(handler(serverPeer?.m_uid ?? 0, package));
+            var sync = Jotunn.Managers.SynchronizationManager.Instance;
+            var serving = sync.Serving;
+            sync.Serving = handler == server;
+            try { Run(handler(serverPeer?.m_uid ?? 0, package)); }
+            finally { sync.Serving = serving; }
         }
 
         static void Run(IEnumerator routine)
@@ -87,8 +91,11 @@ namespace Jotunn.Managers
     {
         public static SynchronizationManager Instance { get; } = new SynchronizationManager();
         public static event EventHandler OnConfigurationSynchronized;
-        /// <summary>Set by the host: whether the local player is an admin of the server.</summary>
-        public bool PlayerIsAdmin { get; set; }
+        bool admin;
+        /// <summary>True while this process runs a server handler: the server has admin rights over its own config.</summary>
+        internal bool Serving;
+        /// <summary>Set by the host: whether the local player is an admin of the server; always true while serving.</summary>
+        public bool PlayerIsAdmin { get => admin || Serving; set => admin = value; }
         /// <summary>How many times the changed admin config was sent to the clients.</summary>
         public int Broadcasts { get; private set; }
 
