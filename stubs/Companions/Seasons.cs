@@ -1,6 +1,6 @@
 // Small replacement of the optional Seasons plug-in ("shudnal.Seasons"), as far as this plug-in reads it:
-// its static season state answers how many seconds a plant still needs to grow, or a picked pickable to
-// respawn, stretched by the season's factor. The host creates it (a GameObject with this component) when
+// its static season state answers how many seconds a plant still needs to grow, or a pickable needs to
+// respawn once picked, stretched by the season's factor. The host creates it (a GameObject with this component) when
 // it wants Seasons present. Written from this plug-in's calls; not that plug-in's code.
 using System;
 using BepInEx;
@@ -22,11 +22,6 @@ namespace Seasons
 
         public double GetSecondsToGrowPlant(Plant plant) => Math.Max(0, plant.GetGrowTime() - plant.TimeSincePlanted()) * m_factor;
 
-        public double GetSecondsToRespawnPickable(Pickable pickable)
-        {
-            var zdo = pickable.GetComponent<ZNetView>().GetZDO();
-            var since = (ZNet.instance.GetTime() - new DateTime(zdo.GetLong(ZDOVars.s_pickedTime))).TotalSeconds;
-            return Math.Max(0, pickable.m_respawnTimeMinutes * 60 - since) * m_factor;
-        }
+        public double GetSecondsToRespawnPickable(Pickable pickable) => pickable.m_respawnTimeMinutes * 60 * m_factor;
     }
 }
