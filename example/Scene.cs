@@ -67,7 +67,7 @@ namespace Example
             Player.EquipItem(Cultivator.m_itemData);
         }
 
-        /// <summary>Wakes the scene over every prefab, as the game does on entering a world.</summary>
+        /// <summary>Wakes the scene over every prefab, as the game does on entering a world; a player there takes up the cultivator again.</summary>
         public static void LoadScene()
         {
             var holder = new GameObject("_NetScene");
@@ -76,6 +76,7 @@ namespace Example
             Net.m_prefabs.AddRange(made.Values.Where(p => p.GetComponent<ZNetView>()));
             Net.m_nonNetViewPrefabs.AddRange(made.Values.Where(p => !p.GetComponent<ZNetView>()));
             holder.SetActive(true);
+            if (Player) Player.EquipItem(Cultivator.m_itemData);
         }
 
         /// <summary>Leaves the world: the scene is destroyed, so the catalogue clears.</summary>

@@ -43,13 +43,10 @@ namespace Tests
             Bag.AddItem(item, amount);
         }
 
-        /// <summary>Stands beside x, places the piece there and runs a frame, so its Start has run.</summary>
+        /// <summary>Places the piece at x and runs a frame, so its Start has run.</summary>
         static GameObject Sow(string piece, float x)
         {
-            var at = new Vector3(x, 0, 0);
-            Me.transform.position = at + new Vector3(0, 0, -3);
-            GameCamera.instance.transform.position = at + new Vector3(0, 1.6f, -3);
-            var placed = World.Place(piece, at);
+            var placed = World.Place(piece, new Vector3(x, 0, 0));
             Host.Frame();
             return placed;
         }

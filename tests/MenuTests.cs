@@ -30,7 +30,6 @@ namespace Tests
             Object.Destroy(World.Piece("WG_Plant_Birch1").m_icon);
             Scene.UnloadScene();
             Scene.LoadScene();
-            World.Player.EquipItem(Scene.Cultivator.m_itemData);
             var piece = World.Piece("WG_Plant_Birch1");
             Menu.OpenBuildMenu();
             try

@@ -233,7 +233,6 @@ namespace Tests
             Scene.UnloadScene();
             Host.Frame();
             Scene.LoadScene();
-            World.Player.EquipItem(Scene.Cultivator.m_itemData);
             Host.Frame();
         }
 

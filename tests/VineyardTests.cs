@@ -44,10 +44,9 @@ namespace Tests
             Assert.True(fruit.GetPicked());
 
             Assert.False(Plugin.Refund.Value);
-            int wood = World.Dropped("Wood"), berries = World.Dropped("Vineberry");
             Assert.True(World.Remove(vine));
-            Assert.Equal(wood + 4, World.Dropped("Wood"));
-            Assert.Equal(berries, World.Dropped("Vineberry"));
+            Assert.Equal(4, World.Dropped("Wood"));
+            Assert.Equal(0, World.Dropped("Vineberry"));
         }
 
         [Fact]
@@ -57,9 +56,8 @@ namespace Tests
             {
                 var vine = PlaceVine(5100);
                 Assert.False(vine.GetComponent<Pickable>().GetPicked());
-                int wood = World.Dropped("Wood");
                 Assert.True(World.Remove(vine));
-                Assert.Equal(wood, World.Dropped("Wood"));
+                Assert.Equal(0, World.Dropped("Wood"));
             }
         }
 

@@ -2,6 +2,7 @@
 // WildGrove config and flora file, so the start imports and migrates them; and places, aims and undoes
 // settings as a player or admin would.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using BepInEx.Configuration;
@@ -46,9 +47,19 @@ namespace Tests
             return new Undo(() => { entry.Value = old; Host.Frame(); });
         }
 
+        static HashSet<ItemDrop> lying = new HashSet<ItemDrop>();
+
+        /// <summary>Stands the player and the camera 3 m before the point, within reach of it.</summary>
+        static void Stand(Vector3 at)
+        {
+            Player.transform.position = at + new Vector3(0, 0, -3);
+            GameCamera.instance.transform.position = at + new Vector3(0, 1.6f, -3);
+        }
+
         /// <summary>Selects the piece, aims at the ground at the point and clicks, as a player places it.</summary>
         public static GameObject Place(string piece, Vector3 at)
         {
+            Stand(at);
             Ground.transform.position = at;
             Host.Aim(Ground.GetComponent<Collider>());
             Player.SetSelectedPiece(Piece(piece));
@@ -62,15 +73,18 @@ namespace Tests
         /// <summary>Aims at the object and presses the remove key; true when it is gone.</summary>
         public static bool Remove(GameObject target)
         {
+            Stand(target.transform.position);
+            lying = Drops().ToHashSet();
             Host.Aim(target.GetComponent<Collider>() ?? target.GetComponentInChildren<Collider>());
             Host.Press(KeyCode.Mouse1);
             Host.Frame();
             return !target;
         }
 
-        /// <summary>The item stacks lying in the world, by item name.</summary>
-        public static int Dropped(string item) => UnityEngine.Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None)
-            .Where(d => Utils.GetPrefabName(d.gameObject) == item).Sum(d => d.m_itemData.m_stack);
+        static ItemDrop[] Drops() => UnityEngine.Object.FindObjectsByType<ItemDrop>(FindObjectsSortMode.None);
+
+        /// <summary>The item stacks the last removal dropped, by item name.</summary>
+        public static int Dropped(string item) => Drops().Where(d => !lying.Contains(d) && Utils.GetPrefabName(d.gameObject) == item).Sum(d => d.m_itemData.m_stack);
 
         sealed class Undo : IDisposable
         {
