@@ -23,6 +23,7 @@ namespace Tests
         static World()
         {
             Directory.CreateDirectory(Folder);
+            AppDomain.CurrentDomain.ProcessExit += (_, _) => Directory.Delete(Path.GetDirectoryName(Folder), true);
             File.WriteAllText(Path.Combine(Folder, "Ellavex.WildGrove.cfg"),
                 "[Garden]\nCanRemoveFlora = false\n\n[Recipe costs]\nBush01 = 3\nBirch1 = 7\nBeech1 = 5\n");
             File.WriteAllText(Path.Combine(Folder, "Ellavex.WildGrove.flora.txt"), "Beech1|Model|Wood|3|Beech log|Bûche de hêtre\n");

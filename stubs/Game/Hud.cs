@@ -134,7 +134,6 @@ public class BuildUi : MonoBehaviour
     readonly List<BuildUiPieceButton> m_pieceButtons = new List<BuildUiPieceButton>();
     /// <summary>The localized tag names shown by the last UpdateTagButtons.</summary>
     public readonly List<string> m_tags = new List<string>();
-    public bool m_visible;
 
     void Awake()
     {
@@ -157,7 +156,7 @@ public class BuildUi : MonoBehaviour
     public void OpenBuildMenu()
     {
         m_currentBuildTool = Player.m_localPlayer.GetBuildTool();
-        m_visible = true;
+        gameObject.SetActive(true);
         UpdateTagButtons();
         UpdatePieceButtons();
     }
@@ -235,6 +234,7 @@ public class Hud : MonoBehaviour
         var menu = new GameObject("BuildHud", typeof(RectTransform));
         menu.transform.SetParent(transform, false);
         m_buildUi = menu.AddComponent<BuildUi>();
+        menu.SetActive(false);
     }
 
     TMP_Text Text(string name)
@@ -245,8 +245,9 @@ public class Hud : MonoBehaviour
         return text;
     }
 
-    public static bool IsPieceSelectionVisible() => instance && instance.m_buildUi && instance.m_buildUi.m_visible;
-    public static void CloseBuildUi() { if (instance && instance.m_buildUi) instance.m_buildUi.m_visible = false; }
+    /// <summary>The build menu shows while its object is active.</summary>
+    public static bool IsPieceSelectionVisible() => instance && instance.m_buildUi && instance.m_buildUi.gameObject.activeSelf;
+    public static void CloseBuildUi() { if (instance && instance.m_buildUi) instance.m_buildUi.gameObject.SetActive(false); }
 
     public void SetupPieceInfo(Piece piece)
     {
