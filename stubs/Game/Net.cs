@@ -37,17 +37,14 @@ public class ZDO
     readonly Dictionary<int, object> values = new Dictionary<int, object>();
     T Get<T>(int key, T fallback) => values.TryGetValue(key, out var value) && value is T typed ? typed : fallback;
     public void Set(int key, bool value) => values[key] = value;
-    public void Set(int key, int value) => values[key] = value;
     public void Set(int key, long value) => values[key] = value;
     public void Set(int key, float value) => values[key] = value;
     public void Set(int key, string value) => values[key] = value;
     public void Set(int key, Vector3 value) => values[key] = value;
     public bool GetBool(int key, bool fallback = false) => Get(key, fallback);
-    public int GetInt(int key, int fallback = 0) => Get(key, fallback);
     public long GetLong(int key, long fallback = 0) => Get(key, fallback);
     public float GetFloat(int key, float fallback = 0) => Get(key, fallback);
     public string GetString(int key, string fallback = "") => Get(key, fallback);
-    public Vector3 GetVec3(int key, Vector3 fallback) => Get(key, fallback);
 }
 
 public class ZNetView : MonoBehaviour

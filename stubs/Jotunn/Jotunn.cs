@@ -125,8 +125,6 @@ namespace Jotunn.Managers
         public static AssetManager Instance { get; } = new AssetManager();
         readonly Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
         public bool IsReady() => true;
-        /// <summary>The host registers the assets that soft references may load.</summary>
-        public void AddAsset(UnityEngine.Object asset) => assets[asset.name] = asset;
         internal bool Has(string name) => assets.ContainsKey(name);
         internal UnityEngine.Object Find(string name) => assets.TryGetValue(name, out var asset) ? asset : null;
         public SoftReference<T> GetSoftReference<T>(string name) where T : UnityEngine.Object => new SoftReference<T>(Has(name) ? name : null);

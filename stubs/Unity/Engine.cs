@@ -31,7 +31,6 @@ namespace UnityEngine
             return s_behaviours.Where(b => !b.m_destroyed).ToArray();
         }
         internal static GameObject[] Roots() => AllGameObjects().Where(g => g.m_transform.m_parent == null).ToArray();
-        internal static int RootIndex(Transform t) => Array.IndexOf(Roots(), t.m_go);
 
         internal static T[] Find<T>(bool includeInactive) where T : Object
         {
@@ -171,8 +170,6 @@ namespace UnityEngine
                 default: obj.m_destroyed = true; break;
             }
         }
-
-        internal static void DestroyLater(Object obj, float delay) => s_delayedDestroy.Add((obj, Time.time + delay));
 
         static void DestroyGameObject(GameObject go)
         {

@@ -15,16 +15,10 @@ namespace StandIn
         static readonly List<Exception> s_exceptions = new List<Exception>();
 
         public static bool ThrowExceptions { get; set; }
-        public static IReadOnlyList<string> Log => s_log;
-        public static IReadOnlyList<Exception> Exceptions => s_exceptions;
-        public static void ClearLog() { s_log.Clear(); s_exceptions.Clear(); }
         internal static void RecordLog(LogType type, string text) => s_log.Add(text);
         internal static void RecordException(Exception e) { if (e != null) s_exceptions.Add(e); }
 
         public static int ScreenWidth { get => Screen.width; set => Screen.width = value; }
-        public static int ScreenHeight { get => Screen.height; set => Screen.height = value; }
-        public static GraphicsDeviceType DeviceType { get => SystemInfo.graphicsDeviceType; set => SystemInfo.graphicsDeviceType = value; }
-        public static void Seed(int seed) => UnityEngine.Random.InitState(seed);
 
         public static void Frame(float seconds = 0.02f)
         {
@@ -64,11 +58,6 @@ namespace StandIn
         public static IReadOnlyList<string> Controls => GuiPass.s_controls;
         public static IReadOnlyList<string> Unmatched => GuiPass.s_unmatched;
         public static bool Shows(string fragment) => GuiPass.s_controls.Any(c => c.Contains(fragment));
-        public static void Print()
-        {
-            Console.WriteLine("---- OnGUI controls (" + GuiPass.s_controls.Count + ") ----");
-            foreach (var c in GuiPass.s_controls) Console.WriteLine(c);
-        }
 
         public static IReadOnlyList<Graphics.DrawCall> DrawCalls => Graphics.s_calls;
         public static void ClearDrawCalls() => Graphics.s_calls.Clear();

@@ -10,7 +10,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => true;
         static void Write(LogType type, string text, string trace = "")
         {
             string prefix = type == LogType.Log ? "" : "[" + type + "] ";
@@ -18,15 +17,7 @@ namespace UnityEngine
             StandIn.Host.RecordLog(type, prefix + text);
             try { Application.RaiseLog(text, trace, type); } catch (Exception e) { Console.WriteLine("[Exception in log handler] " + e); }
         }
-        public static void Log(object message) => Write(LogType.Log, message?.ToString() ?? "Null");
-        public static void Log(object message, Object context) => Log(message);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
-        public static void LogWarning(object message) => Write(LogType.Warning, message?.ToString() ?? "Null");
-        public static void LogWarning(object message, Object context) => LogWarning(message);
-        public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, message?.ToString() ?? "Null");
-        public static void LogError(object message, Object context) => LogError(message);
-        public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context)
         {
@@ -34,60 +25,24 @@ namespace UnityEngine
             Write(LogType.Exception, exception?.GetType().FullName + ": " + exception?.Message, exception?.StackTrace ?? "");
             if (StandIn.Host.ThrowExceptions && exception != null) System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(exception).Throw();
         }
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, message?.ToString()); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f) { }
     }
-
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
 
     public static class Application
     {
         public delegate void LogCallback(string condition, string stackTrace, LogType type);
         public static event LogCallback logMessageReceived;
         public static event LogCallback logMessageReceivedThreaded;
-        public static event Action quitting;
         internal static void RaiseLog(string c, string s, LogType t) { logMessageReceived?.Invoke(c, s, t); logMessageReceivedThreaded?.Invoke(c, s, t); }
-        public static bool isPlaying => true;
-        public static bool isEditor => false;
-        public static bool isBatchMode { get; set; }
-        public static bool isFocused { get; set; } = true;
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static string version { get; set; } = "0.0.0";
-        public static string unityVersion => "2022.3.0f1";
-        public static string productName { get; set; } = "StandIn";
-        public static string companyName { get; set; } = "StandIn";
-        public static string dataPath { get; set; } = Environment.CurrentDirectory;
-        public static string persistentDataPath { get; set; } = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-persistent");
-        public static string streamingAssetsPath => System.IO.Path.Combine(dataPath, "StreamingAssets");
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
-        public static void Quit() { quitting?.Invoke(); }
-        public static void Quit(int exitCode) => Quit();
-        public static void OpenURL(string url) { }
     }
 
     public static class Time
     {
         public static float time { get; set; }
-        public static double timeAsDouble => time;
         public static float unscaledTime { get; set; }
-        public static double unscaledTimeAsDouble => unscaledTime;
         public static float deltaTime { get; set; } = 0.02f;
         public static float unscaledDeltaTime { get; set; } = 0.02f;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime => time;
-        public static float fixedUnscaledTime => unscaledTime;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static double realtimeSinceStartupAsDouble => unscaledTime;
-        public static float timeSinceLevelLoad => time;
-        public static bool inFixedTimeStep => false;
     }
 
     public enum KeyCode
@@ -118,49 +73,21 @@ namespace UnityEngine
         internal static readonly HashSet<KeyCode> s_held = new HashSet<KeyCode>(), s_down = new HashSet<KeyCode>(), s_up = new HashSet<KeyCode>();
         public static bool GetKey(KeyCode key) => s_held.Contains(key) || s_down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => s_down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => s_up.Contains(key);
-        public static bool GetKey(string name) => TryKey(name, out var k) && GetKey(k);
-        public static bool GetKeyDown(string name) => TryKey(name, out var k) && GetKeyDown(k);
-        public static bool GetKeyUp(string name) => TryKey(name, out var k) && GetKeyUp(k);
-        static bool TryKey(string name, out KeyCode k) => Enum.TryParse(name?.Replace(" ", ""), true, out k);
-        public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-        public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-        public static bool GetButton(string name) => false;
-        public static bool GetButtonDown(string name) => false;
-        public static bool GetButtonUp(string name) => false;
-        public static float GetAxis(string name) => 0f;
-        public static float GetAxisRaw(string name) => 0f;
-        public static bool anyKey => s_held.Count > 0 || s_down.Count > 0;
-        public static bool anyKeyDown => s_down.Count > 0;
-        public static string inputString => "";
-        public static Vector3 mousePosition { get; set; }
-        public static Vector2 mouseScrollDelta { get; set; }
-        public static bool mousePresent => true;
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi { get; set; } = 96f;
-        public static bool fullScreen { get; set; }
     }
 
     public static class SystemInfo
     {
         public static GraphicsDeviceType graphicsDeviceType { get; set; } = GraphicsDeviceType.Vulkan;
-        public static string graphicsDeviceName { get; set; } = "StandIn GPU";
-        public static string operatingSystem => Environment.OSVersion.ToString();
-        public static string deviceName => Environment.MachineName;
-        public static string deviceUniqueIdentifier => "standin-device";
-        public static int processorCount => Environment.ProcessorCount;
-        public static int systemMemorySize => 16384;
     }
 
     public struct LayerMask
     {
-        int m_Mask;
         static readonly string[] s_names = new string[32];
         static LayerMask()
         {
@@ -169,10 +96,6 @@ namespace UnityEngine
                 (21, "character_noenv"), (22, "pathblocker"), (23, "viewblock"), (24, "WaterVolume"), (25, "LavaVolume"), (26, "smoke"), (27, "blocker"), (28, "vehicle"), (29, "weapon"), (31, "skybox") };
             foreach (var (i, n) in t) s_names[i] = n;
         }
-        public int value { get => m_Mask; set => m_Mask = value; }
-        public static implicit operator int(LayerMask mask) => mask.m_Mask;
-        public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_names[layer] ?? "" : "";
         public static int NameToLayer(string layerName) => Array.IndexOf(s_names, layerName);
         public static int GetMask(params string[] layerNames)
         {
@@ -191,16 +114,10 @@ namespace UnityEngine
         public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider => m_Collider;
-        public Transform transform => m_Collider ? m_Collider.transform : null;
-        public Rigidbody rigidbody => m_Collider ? m_Collider.attachedRigidbody : null;
     }
 
     public static class Physics
     {
-        public const int DefaultRaycastLayers = -5;
-        public const int AllLayers = -1;
-        public const int IgnoreRaycastLayer = 4;
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         internal static Collider s_aim;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask, QueryTriggerInteraction q)
@@ -216,13 +133,5 @@ namespace UnityEngine
             return true;
         }
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask) => Raycast(origin, direction, out hitInfo, maxDistance, layerMask, QueryTriggerInteraction.UseGlobal);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance) => Raycast(origin, direction, out hitInfo, maxDistance, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) => Raycast(origin, direction, out hitInfo, float.PositiveInfinity, DefaultRaycastLayers);
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(origin, direction, out _, maxDistance, layerMask);
-        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) => Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
-        public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) =>
-            Raycast(origin, direction, out var h, maxDistance, layerMask) ? new[] { h } : new RaycastHit[0];
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) =>
-            Object.FindObjectsByType<Collider>(FindObjectsSortMode.None).Where(c => c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && Vector3.Distance(c.transform.position, position) <= radius).ToArray();
     }
 }
