@@ -17,24 +17,21 @@ namespace BepInEx
     {
         public string GUID { get; }
         public string Name { get; }
-        public string Version { get; }
-        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = Version; }
+        public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInDependency : Attribute
     {
         [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
-        public string DependencyGUID { get; }
-        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) => this.DependencyGUID = DependencyGUID;
-        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) => this.DependencyGUID = DependencyGUID;
+        public BepInDependency(string DependencyGUID, DependencyFlags Flags = DependencyFlags.HardDependency) { }
+        public BepInDependency(string DependencyGUID, string MinimumDependencyVersion) { }
     }
 
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class BepInIncompatibility : Attribute
     {
-        public string IncompatibilityGUID { get; }
-        public BepInIncompatibility(string IncompatibilityGUID) => this.IncompatibilityGUID = IncompatibilityGUID;
+        public BepInIncompatibility(string IncompatibilityGUID) { }
     }
 
     public static class Paths
@@ -45,11 +42,10 @@ namespace BepInEx
 
     public class PluginInfo
     {
-        public BepInPlugin Metadata { get; internal set; }
         public BaseUnityPlugin Instance { get; internal set; }
     }
 
-    /// <summary>Each plug-in gets its metadata, a logger and BepInEx/config/GUID.cfg, and is listed in the Chainloader.</summary>
+    /// <summary>Each plug-in gets a logger and BepInEx/config/GUID.cfg from its metadata, and is listed in the Chainloader.</summary>
     public abstract class BaseUnityPlugin : MonoBehaviour
     {
         public PluginInfo Info { get; }
@@ -59,7 +55,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var metadata = GetType().GetCustomAttribute<BepInPlugin>();
-            Info = new PluginInfo { Metadata = metadata, Instance = this };
+            Info = new PluginInfo { Instance = this };
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), false);
             Chainloader.PluginInfos[metadata.GUID] = Info;

@@ -25,8 +25,7 @@ namespace BepInEx.Configuration
 
     public abstract class AcceptableValueBase
     {
-        public Type ValueType { get; }
-        protected AcceptableValueBase(Type valueType) => ValueType = valueType;
+        protected AcceptableValueBase(Type valueType) { }
         public abstract object Clamp(object value);
         public abstract string ToDescriptionString();
     }
@@ -44,12 +43,10 @@ namespace BepInEx.Configuration
     {
         public string Description { get; }
         public AcceptableValueBase AcceptableValues { get; }
-        public object[] Tags { get; }
         public ConfigDescription(string description, AcceptableValueBase acceptableValues = null, params object[] tags)
         {
             Description = description;
             AcceptableValues = acceptableValues;
-            Tags = tags;
         }
     }
 
@@ -144,7 +141,6 @@ namespace BepInEx.Configuration
         public string ConfigFilePath { get; }
         public bool SaveOnConfigSet { get; set; } = true;
         public event EventHandler<SettingChangedEventArgs> SettingChanged;
-        public event EventHandler ConfigReloaded;
 
         public ConfigFile(string configPath, bool saveOnInit)
         {
@@ -201,7 +197,6 @@ namespace BepInEx.Configuration
                 else orphans[definition] = value;
             }
             SaveOnConfigSet = save;
-            ConfigReloaded?.Invoke(this, EventArgs.Empty);
         }
 
         public void Save()

@@ -4,7 +4,6 @@
 // it wants Seasons present. Written from this plug-in's calls; not that plug-in's code.
 using System;
 using BepInEx;
-using UnityEngine;
 
 namespace Seasons
 {

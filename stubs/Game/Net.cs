@@ -33,7 +33,6 @@ public class ZDO
 {
     static long next;
     public readonly long m_uid = ++next;
-    public int m_prefab;
     readonly Dictionary<int, object> values = new Dictionary<int, object>();
     T Get<T>(int key, T fallback) => values.TryGetValue(key, out var value) && value is T typed ? typed : fallback;
     public void Set(int key, bool value) => values[key] = value;
@@ -65,7 +64,7 @@ public class ZNetView : MonoBehaviour
     void Ensure()
     {
         if (m_zdo != null || disabled || !this || !gameObject.activeInHierarchy) return;
-        m_zdo = new ZDO { m_prefab = Utils.GetPrefabName(gameObject).GetStableHashCode() };
+        m_zdo = new ZDO();
     }
 
     public bool IsValid() { Ensure(); return m_zdo != null; }
@@ -190,8 +189,7 @@ namespace SoftReferenceableAssets
     // Jotunn's AssetManager stand-in.
     public static class Runtime
     {
-        public static bool AllLoadable;
-        public static void MakeAllAssetsLoadable() => AllLoadable = true;
+        public static void MakeAllAssetsLoadable() { }
     }
 
     public struct SoftReference<T> where T : UnityEngine.Object

@@ -1,6 +1,6 @@
 // Stand-in for the Jotunn helper library: config sync (admin flag, broadcasts counted), custom RPCs
 // delivered in this one process that is both server and client, soft-referenced assets the host
-// registers, icon rendering that returns a sprite made for the target, and input blocking.
+// registers, and icon rendering that returns a sprite made for the target.
 // A small working replacement written from what the plug-in calls; not Jotunn's code.
 using System;
 using System.Collections;
@@ -25,13 +25,7 @@ namespace Jotunn.Utils
     [AttributeUsage(AttributeTargets.Class)]
     public class NetworkCompatibilityAttribute : Attribute
     {
-        public CompatibilityLevel EnforceModOnClients { get; }
-        public VersionStrictness EnforceSameVersion { get; }
-        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion)
-        {
-            EnforceModOnClients = enforceModOnClients;
-            EnforceSameVersion = enforceSameVersion;
-        }
+        public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion) { }
     }
 
     /// <summary>Tag for a config entry; IsAdminOnly entries are the ones the server synchronises.</summary>
@@ -52,12 +46,10 @@ namespace Jotunn.Entities
     public class CustomRPC
     {
         public delegate IEnumerator CoroutineHandler(long sender, ZPackage package);
-        public string Name { get; }
         readonly CoroutineHandler server, client;
 
         internal CustomRPC(string name, CoroutineHandler server, CoroutineHandler client)
         {
-            Name = name;
             this.server = server;
             this.client = client;
         }
@@ -116,8 +108,7 @@ namespace Jotunn.Managers
 
     public class GUIManager
     {
-        public static bool InputBlocked { get; private set; }
-        public static void BlockInput(bool state) => InputBlocked = state;
+        public static void BlockInput(bool state) { }
     }
 
     public class AssetManager
@@ -125,6 +116,8 @@ namespace Jotunn.Managers
         public static AssetManager Instance { get; } = new AssetManager();
         readonly Dictionary<string, UnityEngine.Object> assets = new Dictionary<string, UnityEngine.Object>();
         public bool IsReady() => true;
+        /// <summary>The host registers the assets that soft references may load.</summary>
+        public void AddAsset(UnityEngine.Object asset) => assets[asset.name] = asset;
         internal bool Has(string name) => assets.ContainsKey(name);
         internal UnityEngine.Object Find(string name) => assets.TryGetValue(name, out var asset) ? asset : null;
         public SoftReference<T> GetSoftReference<T>(string name) where T : UnityEngine.Object => new SoftReference<T>(Has(name) ? name : null);

@@ -15,7 +15,6 @@ namespace UnityEngine
         static readonly List<MonoBehaviour> s_behaviours = new List<MonoBehaviour>();
         static readonly List<MonoBehaviour> s_startQueue = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> s_methods = new Dictionary<(Type, string), MethodInfo>();
-        static readonly List<(Object obj, float time)> s_delayedDestroy = new List<(Object, float)>();
         static int s_deadGameObjects, s_deadBehaviours;
 
         internal static void Register(GameObject go) => s_gameObjects.Add(go);
@@ -64,9 +63,6 @@ namespace UnityEngine
                 if (type == typeof(RectTransform) && !(go.m_transform is RectTransform)) return ToRectTransform(go);
                 return type.IsInstanceOfType(go.m_transform) ? go.m_transform : null;
             }
-            foreach (RequireComponent req in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var rt in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-                    if (rt != null && go.GetComponent(rt) == null) AddComponent(go, rt);
             var c = Create(type, go);
             if (c is MonoBehaviour mb && go.activeInHierarchy)
             {
@@ -250,7 +246,7 @@ namespace UnityEngine
                 ? new RectTransform { m_anchorMin = srt.m_anchorMin, m_anchorMax = srt.m_anchorMax, m_pivot = srt.m_pivot, m_sizeDelta = srt.m_sizeDelta, m_anchoredPosition = srt.m_anchoredPosition }
                 : new Transform();
             tr.m_localPosition = st.m_localPosition; tr.m_localRotation = st.m_localRotation; tr.m_localScale = st.m_localScale;
-            var go = new GameObject(src.m_objectName, tr) { layer = src.layer, tag = src.tag, hideFlags = src.hideFlags, isStatic = src.isStatic };
+            var go = new GameObject(src.m_objectName, tr) { layer = src.layer, tag = src.tag };
             go.m_activeSelf = src.m_activeSelf;
             map[src] = go; map[st] = tr;
             foreach (var c in src.m_components)
@@ -428,13 +424,6 @@ namespace UnityEngine
         {
             foreach (var mb in AllBehaviours())
                 if (!mb.m_destroyed && mb.m_live && mb.m_started) Send(mb, message);
-        }
-
-        internal static void RunDelayedDestroys()
-        {
-            var due = s_delayedDestroy.Where(d => d.time <= Time.time).ToArray();
-            s_delayedDestroy.RemoveAll(d => d.time <= Time.time);
-            foreach (var d in due) Destroy(d.obj);
         }
     }
 }

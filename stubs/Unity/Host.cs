@@ -3,38 +3,28 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.Rendering;
 
 namespace StandIn
 {
     public static class Host
     {
         static readonly List<KeyCode> s_pressed = new List<KeyCode>();
-        static readonly List<KeyCode> s_released = new List<KeyCode>();
-        static readonly List<string> s_log = new List<string>();
-        static readonly List<Exception> s_exceptions = new List<Exception>();
 
         public static bool ThrowExceptions { get; set; }
-        internal static void RecordLog(LogType type, string text) => s_log.Add(text);
-        internal static void RecordException(Exception e) { if (e != null) s_exceptions.Add(e); }
 
         public static int ScreenWidth { get => Screen.width; set => Screen.width = value; }
 
         public static void Frame(float seconds = 0.02f)
         {
-            Time.unscaledDeltaTime = seconds;
-            Time.deltaTime = seconds * Time.timeScale;
+            Time.deltaTime = seconds;
             Time.time += Time.deltaTime;
             Time.unscaledTime += seconds;
-            Time.frameCount++;
-            Input.s_down.Clear(); Input.s_up.Clear();
+            Input.s_down.Clear();
             foreach (var k in s_pressed) Input.s_down.Add(k);
-            foreach (var k in s_released) Input.s_up.Add(k);
             var key = s_pressed.Count > 0 ? s_pressed[0] : KeyCode.None;
-            s_pressed.Clear(); s_released.Clear();
+            s_pressed.Clear();
             try
             {
-                Engine.RunDelayedDestroys();
                 Engine.RunStarts();
                 Engine.Broadcast("Update");
                 Engine.RunInvokes();
@@ -44,13 +34,13 @@ namespace StandIn
                 try { Engine.Broadcast("OnGUI"); }
                 finally { Event.current = null; GuiPass.EndPass(); }
             }
-            finally { Input.s_down.Clear(); Input.s_up.Clear(); }
+            finally { Input.s_down.Clear(); }
         }
         public static void Frames(int count, float seconds = 0.02f) { for (int i = 0; i < count; i++) Frame(seconds); }
 
         public static void Press(KeyCode key) => s_pressed.Add(key);
         public static void Hold(KeyCode key) => Input.s_held.Add(key);
-        public static void Release(KeyCode key) { if (Input.s_held.Remove(key)) s_released.Add(key); }
+        public static void Release(KeyCode key) => Input.s_held.Remove(key);
         public static void Aim(Collider collider) => Physics.s_aim = collider;
         public static void Click(string text, int nth = 0) => GuiPass.s_pendingClicks.Add(new GuiPass.ClickRequest { text = text, skip = Math.Max(0, nth) });
         public static void Type(string after, string text) => GuiPass.s_pendingTypes.Add(new GuiPass.TypeRequest { after = after ?? "", text = text });

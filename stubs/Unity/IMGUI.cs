@@ -6,12 +6,7 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum EventType
-    {
-        MouseDown = 0, MouseUp = 1, MouseMove = 2, MouseDrag = 3, KeyDown = 4, KeyUp = 5, ScrollWheel = 6, Repaint = 7, Layout = 8,
-        DragUpdated = 9, DragPerform = 10, Ignore = 11, Used = 12, ValidateCommand = 13, ExecuteCommand = 14, DragExited = 15, ContextClick = 16,
-        MouseEnterWindow = 20, MouseLeaveWindow = 21
-    }
+    public enum EventType { KeyDown = 4, Repaint = 7, Layout = 8, Used = 12 }
 
     public sealed class Event
     {
@@ -26,7 +21,6 @@ namespace UnityEngine
     {
         public GUIStyle() { }
         public static GUIStyle none => new GUIStyle();
-        public string name { get; set; } = "";
         public bool wordWrap { get; set; }
     }
 
@@ -34,8 +28,8 @@ namespace UnityEngine
     {
         public GUISkin() { m_objectName = "StandIn Skin"; }
         public Font font { get; set; } = new Font("Arial");
-        public GUIStyle box { get; set; } = new GUIStyle { name = "box" };
-        public GUIStyle toggle { get; set; } = new GUIStyle { name = "toggle" };
+        public GUIStyle box { get; set; } = new GUIStyle();
+        public GUIStyle toggle { get; set; } = new GUIStyle();
     }
 
     public class GUIContent
@@ -48,8 +42,7 @@ namespace UnityEngine
 
     public sealed class GUILayoutOption
     {
-        internal readonly string kind; internal readonly float value;
-        internal GUILayoutOption(string kind, float value) { this.kind = kind; this.value = value; }
+        internal GUILayoutOption() { }
     }
 
     internal static class GuiPass
@@ -60,19 +53,16 @@ namespace UnityEngine
         internal static readonly List<ClickRequest> s_clicks = new List<ClickRequest>(), s_pendingClicks = new List<ClickRequest>();
         internal static readonly List<TypeRequest> s_types = new List<TypeRequest>(), s_pendingTypes = new List<TypeRequest>();
         internal static readonly List<string> s_unmatched = new List<string>();
-        internal static bool s_inPass;
 
         internal static void BeginPass()
         {
             s_controls.Clear(); s_unmatched.Clear();
             s_clicks.Clear(); s_clicks.AddRange(s_pendingClicks); s_pendingClicks.Clear();
             s_types.Clear(); s_types.AddRange(s_pendingTypes); s_pendingTypes.Clear();
-            GUI.enabled = true; GUI.changed = false; GUI.matrix = Matrix4x4.identity; GUI.color = Color.white;
-            s_inPass = true;
+            GUI.enabled = true; GUI.matrix = Matrix4x4.identity;
         }
         internal static void EndPass()
         {
-            s_inPass = false;
             foreach (var c in s_clicks.Where(c => !c.done)) s_unmatched.Add("Click: " + c.text);
             foreach (var t in s_types.Where(t => !t.done)) s_unmatched.Add("Type after '" + t.after + "': " + t.text);
             s_clicks.Clear(); s_types.Clear();
@@ -101,7 +91,6 @@ namespace UnityEngine
                 if (c.done || c.text != text) continue;
                 if (c.skip > 0) { c.skip--; continue; }
                 c.done = true;
-                GUI.changed = true;
                 return true;
             }
             return false;
@@ -119,7 +108,6 @@ namespace UnityEngine
                 {
                     result = t.text ?? "";
                     if (maxLength >= 0 && result.Length > maxLength) result = result.Substring(0, maxLength);
-                    if (result != current) GUI.changed = true;
                 }
                 else s_unmatched.Add("Type after '" + t.after + "' hit a disabled text field");
                 break;
@@ -157,11 +145,8 @@ namespace UnityEngine
         static GUISkin s_skin;
         public static GUISkin skin { get => s_skin ?? (s_skin = new GUISkin()); set => s_skin = value; }
         public static bool enabled { get; set; } = true;
-        public static bool changed { get; set; }
-        public static Color color { get; set; } = Color.white;
         public static Matrix4x4 matrix { get; set; } = Matrix4x4.identity;
-        static string s_focused = "";
-        public static void FocusControl(string name) => s_focused = name ?? "";
+        public static void FocusControl(string name) { }
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
@@ -183,9 +168,9 @@ namespace UnityEngine
 
     public class GUILayout
     {
-        public static GUILayoutOption Width(float width) => new GUILayoutOption("Width", width);
-        public static GUILayoutOption Height(float height) => new GUILayoutOption("Height", height);
-        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption("MinHeight", minHeight);
+        public static GUILayoutOption Width(float width) => new GUILayoutOption();
+        public static GUILayoutOption Height(float height) => new GUILayoutOption();
+        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption();
 
         public static void Label(string text, params GUILayoutOption[] options) => GuiPass.Record("Label", text);
         public static void Label(string text, GUIStyle style, params GUILayoutOption[] options) => GuiPass.Record("Label", text);

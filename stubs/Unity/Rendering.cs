@@ -6,13 +6,8 @@ using UnityEngine.Rendering;
 
 namespace UnityEngine.Rendering
 {
-    public enum GraphicsDeviceType
-    {
-        OpenGL2 = 0, Direct3D9 = 1, Direct3D11 = 2, PlayStation3 = 3, Null = 4, Xbox360 = 6, OpenGLES2 = 8, OpenGLES3 = 11, PlayStationVita = 12,
-        PlayStation4 = 13, XboxOne = 14, PlayStationMobile = 15, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, N3DS = 19, Vulkan = 21, Switch = 22,
-        XboxOneD3D12 = 23, GameCoreXboxOne = 24, GameCoreXboxSeries = 25, PlayStation5 = 26, PlayStation5NGGC = 27, WebGPU = 28
-    }
-    public enum ShadowCastingMode { Off = 0, On = 1, TwoSided = 2, ShadowsOnly = 3 }
+    public enum GraphicsDeviceType { Null = 4, Vulkan = 21 }
+    public enum ShadowCastingMode { Off = 0 }
 }
 
 namespace UnityEngine
@@ -58,17 +53,14 @@ namespace UnityEngine
     public sealed class Mesh : Object
     {
         Vector3[] m_vertices = new Vector3[0];
-        Vector3[] m_normals = new Vector3[0];
         List<int[]> m_submeshes = new List<int[]> { new int[0] };
         public Mesh() { m_objectName = ""; }
-        public Vector3[] vertices { get => (Vector3[])m_vertices.Clone(); set => m_vertices = (Vector3[])(value ?? new Vector3[0]).Clone(); }
         public int subMeshCount
         {
             get => m_submeshes.Count;
             set { while (m_submeshes.Count < value) m_submeshes.Add(new int[0]); if (value >= 0 && m_submeshes.Count > value) m_submeshes.RemoveRange(value, m_submeshes.Count - value); }
         }
-        public Bounds bounds { get; set; }
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+        public void SetVertices(List<Vector3> inVertices) => m_vertices = inVertices.ToArray();
         public void SetTriangles(List<int> tris, int submesh) => SetTriangles(tris.ToArray(), submesh);
         public void SetTriangles(int[] tris, int submesh)
         {
@@ -76,28 +68,8 @@ namespace UnityEngine
             if (submesh >= subMeshCount) subMeshCount = submesh + 1;
             foreach (var i in tris) if (i < 0 || i >= m_vertices.Length) throw new ArgumentException("Mesh.SetTriangles: index out of bounds: " + i);
             m_submeshes[submesh] = (int[])tris.Clone();
-            RecalculateBounds();
         }
-        public void RecalculateBounds()
-        {
-            if (m_vertices.Length == 0) { bounds = default; return; }
-            var b = new Bounds(m_vertices[0], Vector3.zero);
-            foreach (var v in m_vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-        public void RecalculateNormals()
-        {
-            var n = new Vector3[m_vertices.Length];
-            foreach (var sm in m_submeshes)
-                for (int i = 0; i + 2 < sm.Length; i += 3)
-                {
-                    var a = m_vertices[sm[i]]; var b = m_vertices[sm[i + 1]]; var c = m_vertices[sm[i + 2]];
-                    var f = Vector3.Cross(b - a, c - a);
-                    n[sm[i]] += f; n[sm[i + 1]] += f; n[sm[i + 2]] += f;
-                }
-            for (int i = 0; i < n.Length; i++) n[i] = n[i].normalized;
-            m_normals = n;
-        }
+        public void RecalculateNormals() { }
         internal override Object CloneAsset()
         {
             var m = (Mesh)MemberwiseClone();
@@ -138,8 +110,6 @@ namespace UnityEngine
 
     public sealed class MaterialPropertyBlock { }
 
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, DXT1 = 10, DXT5 = 12, BGRA32 = 14 }
-
     public class Texture : Object
     {
         public virtual int width { get; set; }
@@ -147,26 +117,12 @@ namespace UnityEngine
     }
     public sealed class Texture2D : Texture
     {
-        Color[] m_pixels;
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-        {
-            base.width = width; base.height = height; format = textureFormat; m_objectName = "";
-            m_pixels = Enumerable.Repeat(new Color(1, 1, 1, 1), Math.Max(0, width * height)).ToArray();
-        }
-        public TextureFormat format { get; }
-        internal override Object CloneAsset() { var t = (Texture2D)MemberwiseClone(); t.m_pixels = (Color[])m_pixels.Clone(); return t; }
+        public Texture2D(int width, int height) { base.width = width; base.height = height; m_objectName = ""; }
     }
 
     public sealed class Sprite : Object
     {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, m_objectName = "" };
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { m_objectName = "" };
     }
 
     public struct LOD
@@ -204,15 +160,14 @@ namespace UnityEngine
     {
         public struct DrawCall
         {
-            public Mesh mesh; public Matrix4x4 matrix; public Material material; public int layer; public Camera camera; public int submeshIndex;
-            public MaterialPropertyBlock properties; public ShadowCastingMode castShadows; public bool receiveShadows;
+            public Mesh mesh; public Matrix4x4 matrix; public Material material; public int submeshIndex;
             public override string ToString() => $"DrawMesh {(mesh ? mesh.name : "null")}[{submeshIndex}] {(material ? material.name : "null")} at {matrix.MultiplyPoint3x4(Vector3.zero)}";
         }
         internal static readonly List<DrawCall> s_calls = new List<DrawCall>();
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex, MaterialPropertyBlock properties, ShadowCastingMode castShadows, bool receiveShadows)
         {
             if (mesh == null) throw new ArgumentNullException(nameof(mesh));
-            s_calls.Add(new DrawCall { mesh = mesh, matrix = matrix, material = material, layer = layer, camera = camera, submeshIndex = submeshIndex, properties = properties, castShadows = castShadows, receiveShadows = receiveShadows });
+            s_calls.Add(new DrawCall { mesh = mesh, matrix = matrix, material = material, submeshIndex = submeshIndex });
         }
     }
 
@@ -220,13 +175,10 @@ namespace UnityEngine
     {
         public Font() { m_objectName = ""; }
         public Font(string name) { m_objectName = name ?? ""; }
-        public string[] fontNames { get; set; } = new string[0];
-        public int fontSize { get; private set; }
-        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) =>
-            new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "") { fontNames = fontnames ?? new string[0], fontSize = size };
+        public static Font CreateDynamicFontFromOSFont(string[] fontnames, int size) => new Font(fontnames != null && fontnames.Length > 0 ? fontnames[0] : "");
     }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
+    public enum RenderMode { ScreenSpaceOverlay = 0 }
     public sealed class Canvas : Behaviour
     {
         public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;

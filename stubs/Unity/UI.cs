@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Events, UnityEngine.EventSystems, UnityEngine.UI (uGUI), RectTransformUtility and TMPro (TextMeshPro).
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
@@ -47,7 +46,6 @@ namespace UnityEngine.EventSystems
         protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
-        public virtual bool IsActive() => isActiveAndEnabled;
     }
 
     public class EventSystem : UIBehaviour
@@ -57,12 +55,9 @@ namespace UnityEngine.EventSystems
         protected override void OnDisable() { if (current == this) current = null; }
     }
 
-    public class AbstractEventData { }
-    public class BaseEventData : AbstractEventData
+    public class BaseEventData
     {
-        public BaseEventData(EventSystem eventSystem) { currentInputModule = null; this.eventSystem = eventSystem; }
-        public EventSystem eventSystem { get; }
-        public object currentInputModule { get; }
+        public BaseEventData(EventSystem eventSystem) { }
     }
     public class PointerEventData : BaseEventData
     {
@@ -101,13 +96,12 @@ namespace UnityEngine.UI
     {
         [SerializeField] Color m_Color = Color.white;
         [SerializeField] bool m_RaycastTarget = true;
-        internal int m_dirtyCount;
         public virtual Color color { get => m_Color; set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public RectTransform rectTransform => transform as RectTransform;
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() => m_dirtyCount++;
+        public virtual void SetVerticesDirty() { }
         public virtual void SetMaterialDirty() { }
         public Rect GetPixelAdjustedRect() => rectTransform ? rectTransform.rect : default;
         protected override void OnEnable() => SetAllDirty();
@@ -144,14 +138,11 @@ namespace UnityEngine.UI
     {
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
-        internal bool m_pressed;
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
-        public virtual bool IsInteractable() => m_Interactable;
-        public virtual void OnPointerDown(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left && IsInteractable() && IsActive()) m_pressed = true; }
-        public virtual void OnPointerUp(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_pressed = false; }
+        public virtual void OnPointerDown(PointerEventData eventData) { }
+        public virtual void OnPointerUp(PointerEventData eventData) { }
         protected override void OnEnable() { }
-        protected override void OnDisable() { m_pressed = false; }
     }
 
     public class Button : Selectable
@@ -163,7 +154,6 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable, IDragHandler
     {
-        public enum Direction { LeftToRight = 0, RightToLeft = 1, BottomToTop = 2, TopToBottom = 3 }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] RectTransform m_FillRect, m_HandleRect;
         [SerializeField] float m_MinValue, m_MaxValue = 1f, m_Value;
@@ -171,7 +161,6 @@ namespace UnityEngine.UI
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
         public RectTransform fillRect { get => m_FillRect; set { m_FillRect = value; UpdateVisuals(); } }
         public RectTransform handleRect { get => m_HandleRect; set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get; set; }
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
@@ -194,20 +183,8 @@ namespace UnityEngine.UI
         void UpdateVisuals()
         {
             float n = normalizedValue;
-            int axis = direction == Direction.LeftToRight || direction == Direction.RightToLeft ? 0 : 1;
-            bool reverse = direction == Direction.RightToLeft || direction == Direction.TopToBottom;
-            if (m_FillRect)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                if (reverse) min[axis] = 1 - n; else max[axis] = n;
-                m_FillRect.anchorMin = min; m_FillRect.anchorMax = max;
-            }
-            if (m_HandleRect)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                min[axis] = max[axis] = reverse ? 1 - n : n;
-                m_HandleRect.anchorMin = min; m_HandleRect.anchorMax = max;
-            }
+            if (m_FillRect) { m_FillRect.anchorMin = Vector2.zero; m_FillRect.anchorMax = new Vector2(n, 1); }
+            if (m_HandleRect) { m_HandleRect.anchorMin = new Vector2(n, 0); m_HandleRect.anchorMax = new Vector2(n, 1); }
         }
         public override void OnPointerDown(PointerEventData eventData) { base.OnPointerDown(eventData); }
         public virtual void OnDrag(PointerEventData eventData) { }
