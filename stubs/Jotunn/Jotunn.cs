@@ -28,7 +28,7 @@ namespace Jotunn.Utils
         public NetworkCompatibilityAttribute(CompatibilityLevel enforceModOnClients, VersionStrictness enforceSameVersion) { }
     }
 
-    /// <summary>Tag for a config entry; IsAdminOnly entries are the ones the server synchronises.</summary>
+    /// <summary>Tag for a config entry; IsAdminOnly marks the entries only admins may change.</summary>
     public class ConfigurationManagerAttributes
     {
         public bool? IsAdminOnly;
