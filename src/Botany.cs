@@ -159,6 +159,7 @@ namespace Ellavex.ValhAllFlora
             var old = pick.m_respawnTimeMinutes;
             originalSchedule.GetValue(pick, _ => { var defaults = (pick.m_respawnTimeMinutes, pick.m_hideWhenPicked); return () => (pick.m_respawnTimeMinutes, pick.m_hideWhenPicked) = defaults; })();
             var original = pick.m_respawnTimeMinutes;
+            var hide = pick.m_hideWhenPicked;
             // Regrow replaces the original only when both are positive, so a one-shot pickable
             // stays one-shot unless the policy sets minutes; for example original 0 with Regrow
             // 120 gives 0.
@@ -182,6 +183,8 @@ namespace Ellavex.ValhAllFlora
             {
                 pick.CancelInvoke("UpdateRespawn");
                 if (pick.GetPicked()) pick.SetPicked(false); // reveal depleted, non-respawning props
+                // SetPicked no longer reaches the hide object dropped above, so it is shown here.
+                if (hide) hide.SetActive(true);
             }
         }
 

@@ -134,6 +134,14 @@ namespace Tests
                 Wait(2);
                 Host.Frame(61);
                 Assert.False(crop.GetPicked() || shoot.activeSelf);
+                // Made one-shot while picked, the patch shows its model again and gives its own yield of 1 once more.
+                Assert.True(crop.Interact(Me, false, false));
+                using (World.Set(Plugin.Overrides, Plugin.Overrides.Value + " / Pickable_Mushroom minutes=0"))
+                {
+                    Assert.True(crop.transform.Find("model").gameObject.activeSelf);
+                    Assert.True(crop.Interact(Me, false, false));
+                    Assert.Equal(before + 7, Bag.CountItems("$item_mushroom"));
+                }
             }
         }
 
