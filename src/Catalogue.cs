@@ -340,14 +340,15 @@ namespace Ellavex.ValhAllFlora
                         try
                         {
                             // Recipes whose model or source belongs to the hammer, or extras the
-                            // hammer claims, are left to it and only counted.
+                            // hammer claims (on a rerun, any row it claims, whose template the
+                            // first pass registered), are left to it and only counted.
                             if (HammerCatalogue.IsHammer
                                         (r.Model)
                                     || HammerCatalogue
                                         .IsHammer(
                                             r.Source
                                         )
-                                    || (r.Extra
+                                    || ((r.Extra || lateRegistration)
                                         && hammer
                                             .YieldToHammer(
                                                 r

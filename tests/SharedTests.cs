@@ -90,9 +90,13 @@ namespace Tests
             try
             {
                 Write(Plugin.Settings.ConfigFilePath, config.Replace("Species = " + species, "Species = " + species + " / Birch1 grow=1234"));
+                var mark = ManualLogSource.History.Count;
                 Write(Live.FloraPath, flora + "Oak1|Model|Wood|2|Oak log|Bûche de chêne\n");
                 Host.Frame(2.5f);
                 Host.Frame();
+                // The rerun keeps the row the hammer claims reserved, as the start did, and builds it again nowhere.
+                Assert.DoesNotContain(ManualLogSource.History.Skip(mark), l => l.Contains("Skipped"));
+                Assert.Contains(ManualLogSource.History.Skip(mark), l => l.Contains(" 1 reserved, 0 skipped"));
                 Assert.Equal(1234, plant.m_growTime);
                 Assert.True(World.Piece("WG_Plant_Oak1").m_enabled);
                 Assert.Equal(broadcasts + 1, Sync.Broadcasts);
