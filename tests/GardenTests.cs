@@ -104,10 +104,17 @@ namespace Tests
             using (World.Set(Catalogue.Scales[World.Piece("WG_Plant_Birch1")], 1.3f))
             {
                 var plant = Sow("WG_Plant_Birch1", 1100).GetComponent<Plant>();
+                var roof = new GameObject("Roof").AddComponent<Piece>();
+                roof.transform.position = new Vector3(1110, 3, 0);
+                var roofed = Sow("WG_Plant_Birch1", 1110).GetComponent<Plant>();
                 // Start tuned the catalogue's tree sapling: 3000 s and 2 m of clearance.
                 Assert.Equal((3000f, 2f), (plant.m_growTime, plant.m_growRadius));
-                var tree = plant.Grow();
+                var before = Host.Roots.ToHashSet();
+                Wait(51);
+                Host.Frame(11);
                 Assert.False(plant);
+                Assert.True(roofed && roofed.GetStatus() == Plant.Status.NoSun);
+                var tree = Host.Roots.Single(o => !before.Contains(o) && o.GetComponent<TreeBase>());
                 Assert.Equal(1.3f, tree.transform.localScale.x, 3);
                 Assert.True(Data(tree).GetBool(Planted));
                 Assert.Equal("Birch1", Data(tree).GetString(Species));

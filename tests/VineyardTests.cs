@@ -14,10 +14,10 @@ namespace Tests
 
         static int Points(GameObject vine) => vine.transform.Cast<Transform>().Count(t => t.name == "_snappoint" && t.gameObject.activeSelf && t.CompareTag("snappoint"));
 
-        static GameObject PlaceVine(float x)
+        static GameObject PlaceVine(float x, Collider wall = null, Vector3? facing = null)
         {
             World.Player.GetInventory().AddItem("$item_wood", 4);
-            return World.Place("WG_Plant_vines", new Vector3(x, 0, 0));
+            return World.Place("WG_Plant_vines", new Vector3(x, 0, 0), wall, facing);
         }
 
         [Fact]
@@ -25,7 +25,12 @@ namespace Tests
         {
             var template = World.Piece("WG_Plant_vines").gameObject;
             Assert.Equal(4, Points(template));
-            var vine = PlaceVine(5000);
+            // It hangs on a wall's side, not on a floor's top.
+            var wall = new GameObject("Wall").AddComponent<Piece>().gameObject.AddComponent<BoxCollider>();
+            wall.transform.position = new Vector3(5000, 0, 0);
+            Assert.Null(PlaceVine(5000, wall));
+            var vine = PlaceVine(5000, wall, Vector3.right);
+            UnityEngine.Object.Destroy(wall.gameObject);
             Assert.NotNull(vine);
             Assert.Equal(4, Points(vine));
             foreach (var setting in new[] { Plugin.Snap, Plugin.PersonalSnap })

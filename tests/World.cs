@@ -57,12 +57,12 @@ namespace Tests
             GameCamera.instance.transform.position = at + new Vector3(0, 1.6f, -3);
         }
 
-        /// <summary>Selects the piece, aims at the ground at the point and clicks, as a player places it.</summary>
-        public static GameObject Place(string piece, Vector3 at)
+        /// <summary>Selects the piece, aims at the ground at the point (or at a surface facing that way) and clicks, as a player places it.</summary>
+        public static GameObject Place(string piece, Vector3 at, Collider surface = null, Vector3? facing = null)
         {
             Stand(at);
             Ground.transform.position = at;
-            Host.Aim(Ground.GetComponent<Collider>());
+            Host.Aim(surface ?? Ground.GetComponent<Collider>(), facing ?? Vector3.up);
             Player.SetSelectedPiece(Piece(piece));
             Host.Frame();
             var before = Host.Roots.ToHashSet();

@@ -122,7 +122,7 @@ public class Player : Character
         var ghost = m_placementGhost.GetComponent<Piece>();
         var point = m_placementGhost.transform.position;
         m_placementStatus = ghost.m_onlyInBiome != Heightmap.Biome.None && (ghost.m_onlyInBiome & m_currentBiome) == 0 ? PlacementStatus.WrongBiome
-            : ghost.m_notOnFloor && hit.collider && hit.collider.GetComponentInParent<Piece>() ? PlacementStatus.Invalid
+            : ghost.m_notOnFloor && hit.collider && hit.collider.GetComponentInParent<Piece>() && hit.normal.y > .5f ? PlacementStatus.Invalid
             : Location.IsInsideNoBuildLocation(point) ? PlacementStatus.NoBuildZone
             : !PrivateArea.CheckAccess(point, 0, false) ? PlacementStatus.PrivateZone
             : PlacementStatus.Valid;

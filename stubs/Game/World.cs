@@ -197,7 +197,18 @@ public class Plant : MonoBehaviour
 
     public void Start()
     {
-        if (m_nview && m_nview.IsValid()) UpdateHealth(TimeSincePlanted());
+        if (!m_nview || !m_nview.IsValid()) return;
+        UpdateHealth(TimeSincePlanted());
+        InvokeRepeating(nameof(GrowthUpdate), 1f, 10);
+    }
+
+    /// <summary>On the host's timer: checks health and grows once healthy past the grow time.</summary>
+    void GrowthUpdate()
+    {
+        if (!m_nview.IsValid()) return;
+        double time = TimeSincePlanted();
+        UpdateHealth(time);
+        if (m_status == Status.Healthy && time > GetGrowTime()) Grow();
     }
 
     internal double TimeSincePlanted() => (ZNet.instance.GetTime() - new DateTime(m_nview.GetZDO().GetLong(ZDOVars.s_plantTime))).TotalSeconds;

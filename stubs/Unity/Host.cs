@@ -41,7 +41,9 @@ namespace StandIn
         public static void Press(KeyCode key) => s_pressed.Add(key);
         public static void Hold(KeyCode key) => Input.s_held.Add(key);
         public static void Release(KeyCode key) => Input.s_held.Remove(key);
-        public static void Aim(Collider collider) => Physics.s_aim = collider;
+        public static void Aim(Collider collider) => Aim(collider, Vector3.up);
+        /// <summary>Aims at the collider, whose surface hit faces along the normal.</summary>
+        public static void Aim(Collider collider, Vector3 normal) => (Physics.s_aim, Physics.s_normal) = (collider, normal);
         public static void Click(string text, int nth = 0) => GuiPass.s_pendingClicks.Add(new GuiPass.ClickRequest { text = text, skip = Math.Max(0, nth) });
         public static void Type(string after, string text) => GuiPass.s_pendingTypes.Add(new GuiPass.TypeRequest { after = after ?? "", text = text });
 

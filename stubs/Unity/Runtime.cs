@@ -71,12 +71,14 @@ namespace UnityEngine
     {
         internal Collider m_Collider;
         public Vector3 point { get; set; }
+        public Vector3 normal { get; set; }
         public Collider collider => m_Collider;
     }
 
     public static class Physics
     {
         internal static Collider s_aim;
+        internal static Vector3 s_normal = Vector3.up;
 
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
         {
@@ -87,7 +89,7 @@ namespace UnityEngine
             var point = c.transform.position;
             float d = Vector3.Distance(origin, point);
             if (d > maxDistance) return false;
-            hitInfo = new RaycastHit { m_Collider = c, point = point };
+            hitInfo = new RaycastHit { m_Collider = c, point = point, normal = s_normal };
             return true;
         }
     }
