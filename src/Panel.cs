@@ -176,7 +176,7 @@ internal static class Panel {
     if (!international) international = Font.CreateDynamicFontFromOSFont(new[]{"Microsoft YaHei","Microsoft JhengHei","Noto Sans CJK SC","Arial","DejaVu Sans"}, 14);
     if (international) GUI.skin.font = international;
    }
-   GUI.skin.toggle.wordWrap = true;
+   GUI.skin.toggle.wordWrap = true; windowFont = GUI.skin.font;
    GUI.matrix = Matrix4x4.Scale(new Vector3(scale, scale, 1f));
    // The id must stay constant across frames so IMGUI keeps tracking the drag; the returned rect
    // carries the dragged position.
@@ -188,6 +188,10 @@ internal static class Panel {
   } finally { GUI.matrix = previous; GUI.skin.toggle.wordWrap = previousWrap; GUI.skin.font = previousFont; }
  }
  static void Content(int number) {
+  // GUI.Window calls this after Draw has returned and restored the skin, so the chosen font and
+  // the word wrap are set again here and restored when the contents are done.
+  Font previousFont = GUI.skin.font; bool previousWrap = GUI.skin.toggle.wordWrap; GUI.skin.font = windowFont; GUI.skin.toggle.wordWrap = true;
+  try {
   float width = window.width, height = window.height;
   // The drag strip stops 42 units short of the right edge so the close button still receives
   // clicks.
@@ -251,6 +255,7 @@ internal static class Panel {
   // Separate decides which follow-up toggle appears: NativeAnywhere when on, AllBiomes when off.
   Toggle(Plugin.Anywhere,"ui_plant_anywhere_including_spawn"); Toggle(Plugin.Discovery,"ui_require_personal_ingredient_discovery"); Toggle(Plugin.Explore,"ui_visit_regional_plants_home"); Toggle(Plugin.Debris,"ui_remove_wild_debris"); Toggle(Plugin.Separate,"ui_separate"); if (Plugin.Separate.Value) Toggle(Plugin.NativeAnywhere,"ui_native"); else Toggle(Plugin.AllBiomes,"ui_all_biomes"); Toggle(Plugin.EnforceWild,"ui_restrict_wild_flora_by"); Toggle(Plugin.Shield,"ui_require_shielding"); Toggle(Plugin.NoTilling,"ui_skip_tilling"); Toggle(Plugin.TilledWild,"ui_till_for_wild_harvests"); Toggle(Plugin.NoSpace,"ui_ignore_spacing"); Toggle(Plugin.NoRoof,"ui_allow_roofs"); Toggle(Plugin.Indoors,"ui_plant_on_floors"); Toggle(Plugin.Misc,"ui_ornaments_and_wall_grapes"); Toggle(Plugin.ShowDebris,"ui_branches_flint_and_stones"); Toggle(Plugin.CanRemoveFlora,"ui_dismantle_shrubs"); Toggle(Plugin.Refund,"ui_refund_on_removal"); Toggle(Plugin.Empty,"ui_wait_for_first_harvest"); Toggle(Plugin.Snap,"ui_vine_snapping"); Toggle(Plugin.Shoots,"ui_show_dormant_plants"); Toggle(Plugin.SeedOverrides,"ui_override_wild_tree_seeds"); Toggle(Plugin.TargetCrops,"ui_enemies_target_crops"); Toggle(Plugin.TargetPieces,"ui_enemies_target_flora");
   GUI.enabled = previous; GUILayout.EndScrollView(); GUILayout.EndArea();
+  } finally { GUI.skin.toggle.wordWrap = previousWrap; GUI.skin.font = previousFont; }
  }
  static void Shortcut(ConfigEntry<KeyCode> key, string token) {
   GUILayout.BeginHorizontal(); GUILayout.Label(Plugin.Text(token));
@@ -331,8 +336,8 @@ internal static class Panel {
  static string selected; static bool hints, shortcuts, quantities; static int category, region; static float zoom, x, y; static Vector2 listScroll,editScroll; static Rect window; static ConfigEntry<KeyCode> listening;
  /// <summary>
  /// returnMenu is the build menu to reopen on dismiss; international caches the font for Chinese
- /// and Russian.
+ /// and Russian; windowFont is the font Draw chose, which Content sets again.
  /// </summary>
- static BuildUi returnMenu; static Font international;
+ static BuildUi returnMenu; static Font international, windowFont;
 }
 }

@@ -233,8 +233,11 @@ namespace Tests
                 Host.Click(T("ui_game_language")); Pass();
                 Assert.Equal("", Plugin.Language.Value); Assert.True(Host.Shows("Label: Search"));
                 Fold("ui_languages");
+                // The window's contents are drawn after Draw returns, and still take the font chosen for the game language.
+                Localization.instance.SetLanguage("Chinese"); Host.Frame();
+                Assert.Equal("Microsoft YaHei wrapped", Host.LookOf("Label: " + T("ui_search")));
             }
-            finally { Languages.Select(""); Directory.Delete(Path.GetDirectoryName(folder), true); Panel.Close(); }
+            finally { Localization.instance.SetLanguage("English"); Languages.Select(""); Directory.Delete(Path.GetDirectoryName(folder), true); Panel.Close(); }
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace StandIn
                 Engine.Broadcast("LateUpdate");
                 GuiPass.BeginPass();
                 Event.current = key != KeyCode.None ? new Event { type = EventType.KeyDown, keyCode = key } : new Event { type = EventType.Repaint };
-                try { Engine.Broadcast("OnGUI"); }
+                try { Engine.Broadcast("OnGUI"); GuiPass.RunWindows(); }
                 finally { Event.current = null; GuiPass.EndPass(); }
             }
             finally { Input.s_down.Clear(); }
@@ -50,6 +50,8 @@ namespace StandIn
         public static IReadOnlyList<string> Controls => GuiPass.s_controls;
         public static IReadOnlyList<string> Unmatched => GuiPass.s_unmatched;
         public static bool Shows(string fragment) => GuiPass.s_controls.Any(c => c.Contains(fragment));
+        /// <summary>The font (and " wrapped" when toggles wrap) the first control showing the fragment was drawn with.</summary>
+        public static string LookOf(string fragment) => GuiPass.s_looks[GuiPass.s_controls.FindIndex(c => c.Contains(fragment))];
 
         public static IReadOnlyList<Graphics.DrawCall> DrawCalls => Graphics.s_calls;
         public static void ClearDrawCalls() => Graphics.s_calls.Clear();

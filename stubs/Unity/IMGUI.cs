@@ -1,4 +1,5 @@
 // Stand-in for UnityEngine (Unity immediate-mode GUI): GUI, GUILayout, GUIStyle, GUISkin, GUIContent, Event; controls are recorded for the host.
+// A window's function runs after every OnGUI of the pass, with the GUI.enabled it was opened under.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -53,13 +54,20 @@ namespace UnityEngine
         internal static readonly List<ClickRequest> s_clicks = new List<ClickRequest>(), s_pendingClicks = new List<ClickRequest>();
         internal static readonly List<TypeRequest> s_types = new List<TypeRequest>(), s_pendingTypes = new List<TypeRequest>();
         internal static readonly List<string> s_unmatched = new List<string>();
+        /// <summary>Per control: the skin's font and whether its toggles wrap, as drawn.</summary>
+        internal static readonly List<string> s_looks = new List<string>();
+        internal static readonly List<(GUI.WindowFunction func, int id, bool enabled)> s_windows = new List<(GUI.WindowFunction, int, bool)>();
 
         internal static void BeginPass()
         {
-            s_controls.Clear(); s_unmatched.Clear();
+            s_controls.Clear(); s_looks.Clear(); s_unmatched.Clear(); s_windows.Clear();
             s_clicks.Clear(); s_clicks.AddRange(s_pendingClicks); s_pendingClicks.Clear();
             s_types.Clear(); s_types.AddRange(s_pendingTypes); s_pendingTypes.Clear();
             GUI.enabled = true; GUI.matrix = Matrix4x4.identity;
+        }
+        internal static void RunWindows()
+        {
+            foreach (var (func, id, enabled) in s_windows.ToList()) { GUI.enabled = enabled; func?.Invoke(id); }
         }
         internal static void EndPass()
         {
@@ -70,11 +78,16 @@ namespace UnityEngine
         }
 
         static string State(bool enabled) => enabled ? "" : " (disabled)";
+        static void Add(string control)
+        {
+            s_controls.Add(control);
+            s_looks.Add(GUI.skin.font?.name + (GUI.skin.toggle.wordWrap ? " wrapped" : ""));
+        }
 
         internal static void Record(string kind, string text, string extra = "")
         {
             bool enabled = GUI.enabled;
-            s_controls.Add(kind + extra + State(enabled) + ": " + text);
+            Add(kind + extra + State(enabled) + ": " + text);
             Arm(text);
         }
         static void Arm(string shown)
@@ -112,7 +125,7 @@ namespace UnityEngine
                 else s_unmatched.Add("Type after '" + t.after + "' hit a disabled text field");
                 break;
             }
-            s_controls.Add("TextField" + State(GUI.enabled) + ": " + result);
+            Add("TextField" + State(GUI.enabled) + ": " + result);
             Arm(result);
             return result;
         }
@@ -128,13 +141,13 @@ namespace UnityEngine
         {
             texts = texts ?? new string[0];
             for (int i = 0; i < texts.Length; i++) if (TakeClick(texts[i])) { selected = i; break; }
-            s_controls.Add("Toolbar [" + selected + "]" + State(GUI.enabled) + ": " + string.Join(" | ", texts));
+            Add("Toolbar [" + selected + "]" + State(GUI.enabled) + ": " + string.Join(" | ", texts));
             foreach (var s in texts) Arm(s);
             return selected;
         }
         internal static float Slider(float value, float left, float right)
         {
-            s_controls.Add("Slider" + State(GUI.enabled) + ": " + value.ToString("0.###", CultureInfo.InvariantCulture));
+            Add("Slider" + State(GUI.enabled) + ": " + value.ToString("0.###", CultureInfo.InvariantCulture));
             return value;
         }
     }
@@ -151,7 +164,7 @@ namespace UnityEngine
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)
         {
             GuiPass.Record("Window", text);
-            func?.Invoke(id);
+            GuiPass.s_windows.Add((func, id, enabled));
             return clientRect;
         }
         public static void DragWindow(Rect position) { }
