@@ -129,6 +129,9 @@ namespace Ellavex.ValhAllFlora
             header.gameObject.SetActive(true);
             header.SetAsLastSibling();
             active = this;
+            // A direct OnDisable dropped the handler while OnEnable does not run again, so it is
+            // subscribed anew here, once.
+            Localization.OnLanguageChange -= RequestRefresh; Localization.OnLanguageChange += RequestRefresh;
             Place();
             Labels();
             // Forces the requirement pass on the next LateUpdate.
@@ -201,7 +204,8 @@ namespace Ellavex.ValhAllFlora
 
         void OnEnable()
         {
-            // Subscribed on enable, and removed in both OnDisable and OnDestroy.
+            // Subscribed on enable and whenever SetVisible shows the header, and removed in both
+            // OnDisable and OnDestroy.
             Localization.OnLanguageChange += RequestRefresh;
         }
 

@@ -272,7 +272,7 @@ internal static class Panel {
  static void Numeric(ConfigEntryBase entry, string token, float min, float max, bool personal=false) {
   string text; if (!fields.TryGetValue(entry,out text)) text = Convert.ToString(entry.BoxedValue, CultureInfo.InvariantCulture);
   bool integer = entry.SettingType == typeof(int); GUILayout.BeginHorizontal(); GUILayout.Label(Plugin.Text(token));
-  text = fields[entry] = GUILayout.TextField(text, 12, GUILayout.Width(66f));
+  string typed = GUILayout.TextField(text, 12, GUILayout.Width(66f)); if (typed != text) text = fields[entry] = typed;
   float value; bool valid = float.TryParse(text.Replace(',','.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out value) && value>=min && value<=max && (!integer || value==Mathf.Floor(value)) && (!personal || value==0f || Size.Valid(value));
   // Boxes the value as int or float to match the entry; personal values are written directly,
   // others through Shared.Set, and the draft is dropped so the stored value shows again.

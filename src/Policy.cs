@@ -88,7 +88,7 @@ internal sealed class Policy {
       if (key == "cost" && ParsePrice(text, out _)) result.Price = text;
       else if (key == "seed" && ValidId(text)) result.Seed = text;
       else if (!Bounds.TryGetValue(key, out var rule) || !float.TryParse(text, NumberStyles.AllowLeadingSign | NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out var number)
-        || number < rule.min || number > rule.max || rule.whole && number != Floor(number)) throw new FormatException(item);
+        || float.IsNaN(number) || number < rule.min || number > rule.max || rule.whole && number != Floor(number)) throw new FormatException(item);
       else result.values[key] = number;
     }
     // Only checked when both keys of a pair are present; a lone key is compared with nothing.
