@@ -43,17 +43,7 @@ namespace Ellavex.ValhAllFlora
         /// Per-piece size entries bound in the Sizes section. Keys are both native tree saplings
         /// and added pieces.
         /// </summary>
-        internal static readonly Dictionary<Piece, BepInEx.Configuration.ConfigEntry<float>>
-            Scales =
-            new
-                Dictionary<
-                    Piece,
-                    BepInEx
-                    .Configuration
-                    .ConfigEntry<
-                        float
-                    >
-                >();
+        internal static readonly Dictionary<Piece, BepInEx.Configuration.ConfigEntry<float>> Scales = new Dictionary<Piece, BepInEx.Configuration.ConfigEntry<float>>();
 
         /// <summary>
         /// Maps each generated Piece to the recipe row it was built from; Roll, Id and ApplyCosts
@@ -252,7 +242,7 @@ namespace Ellavex.ValhAllFlora
         /// </summary>
         [HarmonyPrefix]
         [HarmonyPatch(nameof(ZNetScene.Awake))]
-        [HarmonyAfter("Ellavex.Worldcraft")]
+        [HarmonyAfter(HammerCatalogue.Guid)]
         static void Register(ZNetScene __instance)
         {
             Live.Refresh();
@@ -270,9 +260,8 @@ namespace Ellavex.ValhAllFlora
             {
                 if (objects.TryGetValue(name, out var packaged)) return packaged;
                 var managed = scene.GetPrefab(name);
-                // The bool cast uses Unity's destroyed-object check in addition to the reference
-                // test.
-                if (managed != null && (bool)managed) return managed;
+                // Unity's boolean test fails both for a missing and for a destroyed object.
+                if (managed) return managed;
                 if (Loaded.TryGetValue(name, out var cached) && cached) return cached;
                 var reference = AssetManager.Instance.GetSoftReference<GameObject>(name);
                 if (!reference.IsValid) throw new InvalidOperationException("Missing asset " + name);
@@ -293,7 +282,7 @@ namespace Ellavex.ValhAllFlora
             root.SetParent(scene.transform, false);
             // Seeded with the hash of every existing prefab name. A template whose hash matches
             // any of them, or another template's hash, is rejected.
-            var hashSource = new HashSet<int>(objects.Keys.Select(n => n.GetStableHashCode()));
+            var hashes = new HashSet<int>(objects.Keys.Select(n => n.GetStableHashCode()));
             bool lateRegistration = false;
             // m_namedPrefabs is private, so a field accessor reaches the scene's hash-to-prefab
             // index.
@@ -301,7 +290,7 @@ namespace Ellavex.ValhAllFlora
             void register(GameObject obj)
             {
                 // A collision throws, and the per-recipe catch then skips only that recipe.
-                if (index.ContainsKey(obj.name.GetStableHashCode()) || !hashSource.Add(obj.name.GetStableHashCode())) throw new InvalidOperationException("Prefab collision " + obj.name);
+                if (index.ContainsKey(obj.name.GetStableHashCode()) || !hashes.Add(obj.name.GetStableHashCode())) throw new InvalidOperationException("Prefab collision " + obj.name);
                 scene.m_prefabs.Add(obj);
                 // Before Awake, appending to m_prefabs is enough because Awake indexes it. On
                 // later reloads the index is already built, so the entry must also be added there
@@ -342,17 +331,8 @@ namespace Ellavex.ValhAllFlora
                             // Recipes whose model or source belongs to the hammer, or extras the
                             // hammer claims (on a rerun, any row it claims, whose template the
                             // first pass registered), are left to it and only counted.
-                            if (HammerCatalogue.IsHammer
-                                        (r.Model)
-                                    || HammerCatalogue
-                                        .IsHammer(
-                                            r.Source
-                                        )
-                                    || ((r.Extra || lateRegistration)
-                                        && hammer
-                                            .YieldToHammer(
-                                                r
-                                            )))
+                            if (HammerCatalogue.IsHammer(r.Model) || HammerCatalogue.IsHammer(r.Source)
+                                || ((r.Extra || lateRegistration) && hammer.YieldToHammer(r)))
                             {
                                 reserved.Add(r.Model);
                                 continue;
@@ -383,15 +363,8 @@ namespace Ellavex.ValhAllFlora
                             // container, and at most one network view in the hierarchy.
                             if (r.Extra && r.Source != "Model")
                             {
-                                if (model.GetComponent<Character>()
-                                        || model.GetComponent<ItemDrop>()
-                                        || model
-                                            .GetComponent<Container>()
-                                        || model
-                                                .GetComponentsInChildren<ZNetView>(
-                                                    true)
-                                                .Length
-                                            > 1)
+                                if (model.GetComponent<Character>() || model.GetComponent<ItemDrop>()
+                                    || model.GetComponent<Container>() || model.GetComponentsInChildren<ZNetView>(true).Length > 1)
                                     throw new InvalidOperationException("Expected a single plant model");
                                 if (r.Sapling)
                                 {
@@ -411,11 +384,7 @@ namespace Ellavex.ValhAllFlora
                             // object.
                             var visual = r.Source == "Model"
                                 ? Models.Decoration(model, root)
-                                : UnityEngine.Object.Instantiate(
-                                    source,
-                                    root,
-                                    false
-                                );
+                                : UnityEngine.Object.Instantiate(source, root, false);
                             // The prefix keeps the name recognisable to Ours. SetActive(true) only
                             // sets the object's own flag, because root stays inactive.
                             visual.name = Prefix + r.Id;
@@ -430,12 +399,9 @@ namespace Ellavex.ValhAllFlora
                             // Example: a Wall-source recipe that is neither vine nor grown sapling
                             // gets "$wg_wall". A grown sapling gets "$wg_tree" whatever its
                             // source.
-                            piece.m_description = "$wg_" + (r.Vine
-                                ? "vine"
-                                : (r.Sapling && !Mixed.Direct(r))
-                                ? "tree"
-                                : r.Source == "Gather" ? "gather" : r.Source
-                                  == "Wall" ? "wall" : "decor");
+                            piece.m_description = "$wg_" + (r.Vine ? "vine"
+                                : (r.Sapling && !Mixed.Direct(r)) ? "tree"
+                                : r.Source == "Gather" ? "gather" : r.Source == "Wall" ? "wall" : "decor");
                             piece.m_category = Piece.PieceCategory.Misc;
                             piece.m_icon = resource.m_itemData.GetIcon();
                             piece.m_canBeRemoved = true;
@@ -449,9 +415,7 @@ namespace Ellavex.ValhAllFlora
                                 // one loaded through a soft reference, a private copy is
                                 // registered. The grown object then exists in the scene's prefab
                                 // index.
-                                if (Utils.GetPrefabName(model)
-                                        != model.name
-                                    || !objects.ContainsKey(model.name))
+                                if (Utils.GetPrefabName(model) != model.name || !objects.ContainsKey(model.name))
                                 {
                                     var growth = UnityEngine.Object.Instantiate(model, root, false);
                                     growth.name = "WG_Adult_" + r.Id;
@@ -461,10 +425,7 @@ namespace Ellavex.ValhAllFlora
                                 }
                                 else
                                 {
-                                    plant.m_grownPrefabs = new[]
-                                    {
-                                        model
-                                    };
+                                    plant.m_grownPrefabs = new[] { model };
                                 }
                                 // The bitwise or keeps the template's own biomes. Example: an
                                 // "Ashlands…" model adds AshLands and heat tolerance, and a model
@@ -532,69 +493,42 @@ namespace Ellavex.ValhAllFlora
             }
             // Every scene prefab name is included first. Without the companion plugin, those names
             // alone form the catalogue.
-            HammerCatalogue ReadHammer
-                    (IEnumerable<string>
-                         names)
+            HammerCatalogue ReadHammer(IEnumerable<string> names)
             {
-                HammerCatalogue result =
-                    new
-                    HammerCatalogue();
+                HammerCatalogue result = new HammerCatalogue();
                 foreach (var name in names) result.IncludePrefab(name);
-                if (!Chainloader.PluginInfos
-                            .TryGetValue(
-                                "Ellavex.Worldcraft",
-                                out var plugin
-                            ))
+                if (!Chainloader.PluginInfos.TryGetValue(HammerCatalogue.Guid, out var plugin))
                     return result;
                 try
                 {
-                    using var stream =
-                        (plugin.Instance
-                             .GetType()
-                             .Assembly
-                             .GetManifestResourceStream(
-                                 "Worldcraft.Catalogue"
-                             ));
+                    using var stream = plugin.Instance.GetType().Assembly.GetManifestResourceStream(HammerCatalogue.Resource);
                     // A missing, unreadable or empty catalogue falls back to Fallback and logs a
                     // warning instead of stopping registration.
                     if (stream is null)
-                        throw new InvalidDataException(
-                            "Missing Worldcraft.Catalogue"
-                        );
-                    using var reader =
-                        new
-                     StreamReader(
-                         stream
-                     );
+                        throw new InvalidDataException("Missing " + HammerCatalogue.Resource);
+                    using var reader = new StreamReader(stream);
                     result.Read(reader);
                     if (result.Count == 0) throw new InvalidDataException("Empty hammer catalogue");
                 }
                 catch(Exception e)
                 {
                     result.Fallback();
-                    Plugin.Log.LogWarning(
-                        "ValhAllCraft compatibility fallback — "
-                        + e.Message
-                    );
+                    Plugin.Log.LogWarning("ValhAllCraft compatibility fallback — " + e.Message);
                 }
                 return result;
             }
             // The first pass runs with lateRegistration false, so templates only enter m_prefabs
             // for Awake to index. Setting it true afterwards makes later Reload passes write into
             // the live index. Costs are applied last, once every piece exists.
-            void cacheIndex
-                    ()
+            void firstPass()
             {
-                lateRegistration =
-                    false;
-                extend =
-                    update;
+                lateRegistration = false;
+                extend = update;
                 update();
-                lateRegistration =
-                    true;
+                lateRegistration = true;
                 ApplyCosts();
             }
-            cacheIndex();
+            firstPass();
         }
 
         /// <summary>
@@ -646,10 +580,7 @@ namespace Ellavex.ValhAllFlora
             // One job per call, and only once a local player exists. Jobs whose piece or object
             // was destroyed are dropped.
             if (Pending.Count == 0 || !Player.m_localPlayer) return;
-            var job = Pending.Dequeue();
-            var piece = job.target;
-            var target = job.visual;
-            var row = job.recipe;
+            var (piece, target, row) = Pending.Dequeue();
             if (!piece || !target) return;
             try
             {
@@ -683,11 +614,8 @@ namespace Ellavex.ValhAllFlora
         {
             if (!Tool) return;
             foreach (var piece in Tool.m_pieces)
-                if (piece && !Ours(piece) && !HammerCatalogue.IsHammer(piece.name)
-                    && piece.GetComponent<Plant>()
-                    && piece.TryGetComponent(out
-                        Piece vanillaPiece)
-                    && !Native.ContainsKey(vanillaPiece))
+                if (piece && !Ours(piece) && !HammerCatalogue.IsHammer(piece.name) && piece.GetComponent<Plant>()
+                    && piece.TryGetComponent(out Piece vanillaPiece) && !Native.ContainsKey(vanillaPiece))
                     RememberNative(vanillaPiece);
             foreach (var original in Native)
             {
@@ -716,16 +644,16 @@ namespace Ellavex.ValhAllFlora
                 var piece = item.Key;
                 // A saved cost entry wins over the recipe's default.
                 var cost = Plugin.Costs.TryGetValue(row.Id, out var saved) ? saved.Value : row.Cost;
-                var o = Live.For(row.Id);
+                var policy = Live.For(row.Id);
                 // Example: an extra stays enabled only if it passes Available and Mixed.Allowed,
                 // is not excluded, extras are switched on, and the same row is still in
                 // Plugin.Recipes.
-                piece.m_enabled = row.Available(cost, Plugin.Misc.Value, Plugin.ShowDebris.Value, o.Flag("enabled", true)) && Mixed.Allowed(row) && !Policy.Excluded(Plugin.Disabled.Value, row.Id) && (!row.Extra || (Plugin.Extras.Value && Array.IndexOf(Plugin.Recipes, row) >= 0));
+                piece.m_enabled = row.Available(cost, Plugin.Misc.Value, Plugin.ShowDebris.Value, policy.Flag("enabled", true)) && Mixed.Allowed(row) && !Policy.Excluded(Plugin.Disabled.Value, row.Id) && (!row.Extra || (Plugin.Extras.Value && Array.IndexOf(Plugin.Recipes, row) >= 0));
                 if (!piece.m_enabled) continue;
                 try
                 {
                     // A live price overrides the one derived from cost.
-                    piece.m_resources = Requirements(o.Price ?? row.Price(cost));
+                    piece.m_resources = Requirements(policy.Price ?? row.Price(cost));
                     if (row.Model == "vines") Vineyard.SnapPoints(piece.gameObject);
                     // Only pieces placed directly get a biome limit. Grown saplings are limited
                     // through their Plant biome instead.
@@ -734,7 +662,7 @@ namespace Ellavex.ValhAllFlora
                         // With wild limits on, known bushes and pickables are tied to one biome,
                         // for example RaspberryBush to Meadows. Direct saplings use their name's
                         // biome instead. A "biomes" setting overrides both as an integer mask.
-                        var width = Plugin.EnforceWild.Value ? row.Model switch
+                        var biome = Plugin.EnforceWild.Value ? row.Model switch
                         {
                             "RaspberryBush" or "Pickable_Dandelion" => Heightmap.Biome.Meadows,
                             "BlueberryBush" or "Pickable_Thistle" => Heightmap.Biome.BlackForest,
@@ -743,8 +671,8 @@ namespace Ellavex.ValhAllFlora
                             "Pickable_SmokePuff" or "Pickable_Fiddlehead" => Heightmap.Biome.AshLands,
                             _ => Heightmap.Biome.None
                         } : Heightmap.Biome.None;
-                        if (Mixed.Direct(row) && Plugin.EnforceWild.Value) width = NativeBiome(row.Model);
-                        piece.m_onlyInBiome = (Heightmap.Biome)o.Get("biomes", (int)width);
+                        if (Mixed.Direct(row) && Plugin.EnforceWild.Value) biome = NativeBiome(row.Model);
+                        piece.m_onlyInBiome = (Heightmap.Biome)policy.Get("biomes", (int)biome);
                     }
                 }
                 catch (Exception e)
