@@ -102,11 +102,11 @@ namespace Ellavex.ValhAllFlora
             if (Plugin.Indoors.Value) t.m_destroyIfCantGrow = false;
             if (vine)
             {
-                var ashVine = id is "VineAsh" or "VineGreen" or "VineAsh_sapling" or "VineGreen_sapling";
+                var listedVine = id is "VineAsh" or "VineGreen" or "VineAsh_sapling" or "VineGreen_sapling";
                 // The four listed vines default to 1.8 for both distances; other vines keep their
                 // own value unless the policy gives one.
-                t.m_attachDistance = policy.Get("attach", ashVine ? 1.8f : t.m_attachDistance);
-                t.m_growRadiusVines = policy.Get("vineRadius", ashVine ? 1.8f : t.m_growRadiusVines);
+                t.m_attachDistance = policy.Get("attach", listedVine ? 1.8f : t.m_attachDistance);
+                t.m_growRadiusVines = policy.Get("vineRadius", listedVine ? 1.8f : t.m_growRadiusVines);
             }
             // A mask with every bit set stands for all biomes, here and below.
             if (ours && !Plugin.EnforceWild.Value) t.m_biome = (Heightmap.Biome)(-1);
@@ -163,8 +163,8 @@ namespace Ellavex.ValhAllFlora
             // Regrow replaces the original only when both are positive, so a one-shot pickable
             // stays one-shot unless the policy sets minutes; for example original 0 with Regrow
             // 120 gives 0.
-            var midWeek = Plugin.Regrow.Value > 0 && original > 0 ? Plugin.Regrow.Value : original;
-            var minutes = p.Get("minutes", midWeek);
+            var fallback = Plugin.Regrow.Value > 0 && original > 0 ? Plugin.Regrow.Value : original;
+            var minutes = p.Get("minutes", fallback);
             // Pickables that Vineyard.Legacy reports keep their original time instead of becoming
             // one-shot.
             if (minutes <= 0 && Vineyard.Legacy(pick)) minutes = original;
@@ -232,14 +232,14 @@ namespace Ellavex.ValhAllFlora
             }
             reset.GetValue(pick, p =>
             {
-                var roc = (pick.m_amount, pick.m_extraDrops, pick.m_hoverOffset, pick.m_harvestable);
-                var grow = pick.m_respawnTimeMinutes;
+                var original = (pick.m_amount, pick.m_extraDrops, pick.m_hoverOffset, pick.m_harvestable);
+                var respawn = pick.m_respawnTimeMinutes;
                 return () =>
                 {
                     // Pickables from this plugin are left out here because Respawn restores their
                     // time from its own table.
-                    if (!Catalogue.Ours(p.gameObject)) pick.m_respawnTimeMinutes = grow;
-                    (pick.m_amount, pick.m_extraDrops, pick.m_hoverOffset, pick.m_harvestable) = roc;
+                    if (!Catalogue.Ours(p.gameObject)) pick.m_respawnTimeMinutes = respawn;
+                    (pick.m_amount, pick.m_extraDrops, pick.m_hoverOffset, pick.m_harvestable) = original;
                 };
             })();
             if (!Live.Applies(id)) return;

@@ -9,10 +9,9 @@
  */
 using System.Collections.Generic;
 using HarmonyLib;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using BepConfig = BepInEx.Configuration.ConfigEntry<float>;
+using BepInEx.Configuration;
 
 namespace Ellavex.ValhAllFlora
 {
@@ -52,10 +51,10 @@ namespace Ellavex.ValhAllFlora
             if (!piece || !Catalogue.Tool)
                 return true;
 
-            bool valhalla = __instance.GetBuildTool() == Catalogue.Tool;
+            bool cultivator = __instance.GetBuildTool() == Catalogue.Tool;
             // With the cultivator, hammer pieces are refused; with any other tool, this mod's own
             // pieces are refused.
-            bool owned = valhalla
+            bool owned = cultivator
                 ? HammerCatalogue.IsHammer(piece.name)
                 : Catalogue.Ours(piece.gameObject);
             if (!owned)
@@ -72,10 +71,10 @@ namespace Ellavex.ValhAllFlora
             if (!piece || !Catalogue.Tool)
                 return true;
 
-            bool valhalla = __instance.GetBuildTool() == Catalogue.Tool;
+            bool cultivator = __instance.GetBuildTool() == Catalogue.Tool;
             // With the cultivator, nothing is placed while the panel is open or the piece is
             // locked.
-            if (valhalla && (Panel.IsOpen || DiscoveryRules.Locked(__instance, piece)))
+            if (cultivator && (Panel.IsOpen || DiscoveryRules.Locked(__instance, piece)))
             {
                 __result = false;
                 return false;
@@ -85,11 +84,11 @@ namespace Ellavex.ValhAllFlora
             {
                 // Own pieces pass only with the cultivator, when enabled and listed in Added;
                 // otherwise they fall through to refusal.
-                if (valhalla && piece.m_enabled && Catalogue.Added.ContainsKey(piece))
+                if (cultivator && piece.m_enabled && Catalogue.Added.ContainsKey(piece))
                     return true;
             }
             else if (!Vineyard.Replaced(piece)
-                && !(valhalla && HammerCatalogue.IsHammer(piece.name)))
+                && !(cultivator && HammerCatalogue.IsHammer(piece.name)))
                 return true;
 
             __result = false;
@@ -182,7 +181,7 @@ namespace Ellavex.ValhAllFlora
             }
 
             Piece piece = __instance.GetSelectedPiece();
-            BepConfig config;
+            ConfigEntry<float> config;
             if (!piece || !Catalogue.Scales.TryGetValue(piece, out config))
             {
                 last = null;
@@ -245,11 +244,11 @@ namespace Ellavex.ValhAllFlora
             string label = Size.Valid(scale) ? Size.Label(scale) : Plugin.Text("random");
             // The range comes from the ghost's Plant if it has one, else the prefab's, e.g. 0.5
             // and 1.5 show as "(50–150 %)".
-            Plant growingPowers = growing && ___m_placementGhost.TryGetComponent(out Plant li)
-                ? li : plant;
+            Plant range = growing && ___m_placementGhost.TryGetComponent(out Plant ghost)
+                ? ghost : plant;
             if (growing && !Size.Valid(scale))
                 label += string.Format(" ({0:0}–{1:0} %)",
-                    growingPowers.m_minScale * 100f, growingPowers.m_maxScale * 100f);
+                    range.m_minScale * 100f, range.m_maxScale * 100f);
             // Shows the size, the decrease and increase keys and, for plants, the preview key.
             __instance.Message(MessageHud.MessageType.Center,
                 Plugin.Text("size") + " · " + label
@@ -310,7 +309,7 @@ namespace Ellavex.ValhAllFlora
                 // Flora from locked-decor recipes is kept unless CanRemoveFlora is set; other own
                 // pieces go to the game's removal.
                 if (!Plugin.CanRemoveFlora.Value && System.Array.Exists(Plugin.Recipes,
-                    (Recipe r) => r.LockedDecor && "WG_Plant_" + r.Id
+                    (Recipe r) => r.LockedDecor && Catalogue.Prefix + r.Id
                         == Utils.GetPrefabName(piece.gameObject)))
                 {
                     __result = false;
@@ -352,13 +351,12 @@ namespace Ellavex.ValhAllFlora
         [HarmonyPostfix]
         static void Show(Hud __instance, Piece piece)
         {
-            BepConfig config;
+            ConfigEntry<float> config;
             if (!piece || !Catalogue.Scales.TryGetValue(piece, out config))
                 return;
 
             string size = Size.Valid(config.Value) ? Size.Label(config.Value) : Plugin.Text("random");
-            TMP_Text text = __instance.m_buildSelection;
-            text.text += "  <color=#f6c477>" + size + "</color>";
+            __instance.m_buildSelection.text += "  <color=#f6c477>" + size + "</color>";
         }
     }
 

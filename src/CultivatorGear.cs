@@ -260,7 +260,7 @@ namespace Ellavex.ValhAllFlora
         {
             // The pointer must be converted into the panel's parent space, where anchoredPosition
             // is measured.
-            if ((panel.parent as RectTransform) is not RectTransform parent) return;
+            if (panel.parent is not RectTransform parent) return;
             // Overlay canvases convert with a null camera; other modes need the canvas camera.
             var camera = canvas.renderMode == RenderMode.ScreenSpaceOverlay ? null : canvas.worldCamera;
             if (!RectTransformUtility.ScreenPointToLocalPointInRectangle(parent, data.position, camera, out var now) ||

@@ -31,11 +31,11 @@ namespace Ellavex.ValhAllFlora
                 }
             }
 
-            bool owned = cultivating && DiscoveryRules.Locked(player, piece);
+            bool locked = cultivating && DiscoveryRules.Locked(player, piece);
             // Passing true finds a badge even when it is inactive, so a hidden badge is reused
             // instead of a second one being created.
             PlantBadge badge = __instance.GetComponentInChildren<PlantBadge>(true);
-            if (!owned)
+            if (!locked)
             {
                 if (badge)
                 {

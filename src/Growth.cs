@@ -170,7 +170,7 @@ internal static class Growth
     private static string Id(UnityEngine.Component obj, ZNetView view)
     {
         string prefab = Utils.GetPrefabName(obj.gameObject);
-        if (prefab.StartsWith("WG_Plant_", StringComparison.Ordinal)) prefab = prefab["WG_Plant_".Length..];
+        if (prefab.StartsWith(Catalogue.Prefix, StringComparison.Ordinal)) prefab = prefab[Catalogue.Prefix.Length..];
         return Managed(view) ? view.GetZDO().GetString(Species, prefab) : prefab;
     }
 
@@ -366,7 +366,7 @@ internal static class Growth
         // The add-on's own pickables are expected to carry the "WG_Plant_" prefix, since the id is
         // cut from the prefab name and no ZDO is read here. Being a prefix, this sets the respawn
         // settings before the game's Awake runs.
-        string id = Utils.GetPrefabName(__instance.gameObject)["WG_Plant_".Length..];
+        string id = Utils.GetPrefabName(__instance.gameObject)[Catalogue.Prefix.Length..];
         Botany.Respawn(__instance, Live.For(id), false);
     }
 

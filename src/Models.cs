@@ -85,9 +85,9 @@ static class Models
         if (!Shared.Admin)
             return;
         using FileStream file = new(Live.FloraPath + ".example", FileMode.CreateNew, FileAccess.Write);
-        using StreamWriter stream = new(file, new System.Text.UTF8Encoding(false));
-        stream.WriteLine("# Model|Placement|Material|Cost|English|French");
-        stream.WriteLine("root07|Model|ElderBark|3|Twisted root|Racine torsadée");
-        stream.WriteLine("Pickable_RoyalJelly|Gather|RoyalJelly|5|Jelly|Gelée");
+        using StreamWriter writer = new(file, new System.Text.UTF8Encoding(false));
+        writer.WriteLine("# Model|Placement|Material|Cost|English|French");
+        writer.WriteLine("root07|Model|ElderBark|3|Twisted root|Racine torsadée");
+        writer.WriteLine("Pickable_RoyalJelly|Gather|RoyalJelly|5|Jelly|Gelée");
     }
 }

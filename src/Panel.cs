@@ -305,7 +305,7 @@ internal static class Panel {
   // Stone".
   GUILayout.Label(string.Join(" + ", current.m_resources.Where(r=>r.m_resItem).Select(r=>r.m_amount+" × "+Localization.instance.Localize(r.m_resItem.m_itemData.m_shared.m_name))));
   // The size field is personal; Numeric always accepts 0 for it.
-  ConfigEntry<float> scale; if (Catalogue.Scales.TryGetValue(current, out scale)) Numeric(scale, "ui_size_0_auto", 0f, 5f, true);
+  ConfigEntry<float> scale; if (Catalogue.Scales.TryGetValue(current, out scale)) Numeric(scale, "ui_size_0_auto", 0f, Size.Max, true);
   bool writable = Shared.Editable; GUILayout.Label(writable ? Plugin.Text("ui_species_options_clear_to") : Plugin.Text("ui_read_only"));
   bool enabled=GUI.enabled; GUI.enabled = writable;
   // The base cost field appears only for added pieces that have a cost entry.

@@ -175,10 +175,10 @@ namespace Ellavex.ValhAllFlora
                 return;
             }
 
-            var view = GameCamera.instance.transform;
+            var camera = GameCamera.instance.transform;
             // Casts 50 units along the camera's forward direction using the game's remove mask. A
             // miss leaves removable null.
-            if (!Physics.Raycast(view.position, view.forward, out var hit, 50f, ___m_removeRayMask))
+            if (!Physics.Raycast(camera.position, camera.forward, out var hit, 50f, ___m_removeRayMask))
             {
                 return;
             }
@@ -187,7 +187,7 @@ namespace Ellavex.ValhAllFlora
             // Accepted only if the piece was placed by a player, is recognised by Catalogue.Ours,
             // and its ZNetView is managed by Growth.
             if (candidate && candidate.IsPlacedByPlayer() && Catalogue.Ours(candidate.gameObject) &&
-                candidate.TryGetComponent(out ZNetView zone) && Growth.Managed(zone))
+                candidate.TryGetComponent(out ZNetView view) && Growth.Managed(view))
             {
                 removable = candidate;
             }

@@ -23,9 +23,9 @@ namespace Ellavex.ValhAllFlora;
 [BepInPlugin(Guid, "ValhAllFlora", "0.5.1")]
 [BepInIncompatibility("Ellavex.WildGrove")]
 [BepInDependency(Jotunn.Main.ModGuid, "2.30.3")]
-[BepInDependency("Ellavex.Worldcraft", BepInDependency.DependencyFlags.SoftDependency)]
+[BepInDependency(HammerCatalogue.Guid, BepInDependency.DependencyFlags.SoftDependency)]
 [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.Patch)]
-public sealed partial class Plugin : BaseUnityPlugin
+public sealed class Plugin : BaseUnityPlugin
 {
   /// <summary>
   /// Serves as both the BepInEx plugin id and the Harmony instance id in Awake.
@@ -112,26 +112,26 @@ public sealed partial class Plugin : BaseUnityPlugin
     Config.SaveOnConfigSet = false;
     try
     {
-      // Entries created through ce go into the Garden section and are marked admin-only.
-      Locked = ce("LockConfiguration", true, "Only admins can edit the shared garden rules. Only admins can manage access, models and networking.");
-      Reap = ce("HarvestOnRemoval", true, "Gather ripe renewable plants when dismantling them.");
-      Bonus = ce("SkillOnRemoval", true, "Use the normal gathering skill bonus on removal.");
-      WildRules = ce("WildOverrides", false, "Change natural renewable plant harvests independently.");
+      // Entries created through Garden go into the Garden section and are marked admin-only.
+      Locked = Garden("LockConfiguration", true, "Only admins can edit the shared garden rules. Only admins can manage access, models and networking.");
+      Reap = Garden("HarvestOnRemoval", true, "Gather ripe renewable plants when dismantling them.");
+      Bonus = Garden("SkillOnRemoval", true, "Use the normal gathering skill bonus on removal.");
+      WildRules = Garden("WildOverrides", false, "Change natural renewable plant harvests independently.");
       // Zero is the sentinel for the original amount. The range check keeps the value between 0
       // and 100.
-      WildYield = ce("WildYield", 0, "Wild yield. Zero restores original amounts.", new AcceptableValueRange<int>(0, 100));
-      WildMinutes = ce("WildMinutes", 0, "Wild regrowth in minutes. Zero restores the original time.", new AcceptableValueRange<int>(0, 10080));
-      Separate = ce("SeparateBiomes", false, "Use separate native and added biome rules.");
-      NativeAnywhere = ce("NativeAllBiomes", false, "Ignore biome limits for native crops and saplings when separated.");
-      ModTrees = ce("ThirdPartyTrees", true, "Apply garden settings to third-party saplings.");
-      ModCrops = ce("ThirdPartyCrops", true, "Apply garden settings to third-party crops.");
-      TreeGroup = ce("ThirdPartyTreeDefaults", "", "Common species options for third-party saplings.");
-      CropGroup = ce("ThirdPartyCropDefaults", "", "Common species options for third-party crops.");
-      Extended = ce("ExtendedMixed", true, "Allow additional native models in MIXED, including direct adult trees.");
-      Extras = ce("EnableCustomModels", true, "Enable user-defined recipes.");
-      CustomRows = ce("MenuModels", "", "Additional recipes from the cultivator, encoded as UTF-8 Base64.");
-      Disabled = ce("ExcludedModels", "", "Comma-separated recipe identifiers excluded from the added catalogue.");
-      // Bound directly rather than through ce, so display settings stay personal and are not
+      WildYield = Garden("WildYield", 0, "Wild yield. Zero restores original amounts.", new AcceptableValueRange<int>(0, 100));
+      WildMinutes = Garden("WildMinutes", 0, "Wild regrowth in minutes. Zero restores the original time.", new AcceptableValueRange<int>(0, 10080));
+      Separate = Garden("SeparateBiomes", false, "Use separate native and added biome rules.");
+      NativeAnywhere = Garden("NativeAllBiomes", false, "Ignore biome limits for native crops and saplings when separated.");
+      ModTrees = Garden("ThirdPartyTrees", true, "Apply garden settings to third-party saplings.");
+      ModCrops = Garden("ThirdPartyCrops", true, "Apply garden settings to third-party crops.");
+      TreeGroup = Garden("ThirdPartyTreeDefaults", "", "Common species options for third-party saplings.");
+      CropGroup = Garden("ThirdPartyCropDefaults", "", "Common species options for third-party crops.");
+      Extended = Garden("ExtendedMixed", true, "Allow additional native models in MIXED, including direct adult trees.");
+      Extras = Garden("EnableCustomModels", true, "Enable user-defined recipes.");
+      CustomRows = Garden("MenuModels", "", "Additional recipes from the cultivator, encoded as UTF-8 Base64.");
+      Disabled = Garden("ExcludedModels", "", "Comma-separated recipe identifiers excluded from the added catalogue.");
+      // Bound directly rather than through Garden, so display settings stay personal and are not
       // admin-only.
       Palette = Config.Bind("Display", "TimerColors", true, "Color timers by progress.");
       OtherTimers = Config.Bind("Display", "OtherTimers", false, "Show timers on other renewable pickups.");
@@ -142,45 +142,45 @@ public sealed partial class Plugin : BaseUnityPlugin
       DebugMode = Config.Bind("Display", "Diagnostics", false, "Log placement, harvest and catalogue details.");
       Language = Config.Bind("Display", "LanguageFile", "", "Optional private language file name without extension.");
 
-      Anywhere = ce("PlantAnywhere", false, "Allow planting at monuments, in dungeons and on floors. Ignore growth restrictions, respecting player wards.");
-      Discovery = ce("RequireDiscovery", true, "Require each character to discover planting ingredients.");
-      Explore = ce("DiscoverRegions", true, "Require a visit to the native biome for regional ValhAllFlora recipes.");
+      Anywhere = Garden("PlantAnywhere", false, "Allow planting at monuments, in dungeons and on floors. Ignore growth restrictions, respecting player wards.");
+      Discovery = Garden("RequireDiscovery", true, "Require each character to discover planting ingredients.");
+      Explore = Garden("DiscoverRegions", true, "Require a visit to the native biome for regional ValhAllFlora recipes.");
       ShowAll = Config.Bind("Catalogue", "ShowAll", false, "Show undiscovered plants as locked previews.");
       WildTimers = Config.Bind("Display", "WildTimers", true, "Show the time until a wild plant regrows.");
       HudScale = Config.Bind("Catalogue", "Scale", 1f, new ConfigDescription("Cultivator scale", new AcceptableValueRange<float>(.6f, 1.5f)));
       HudOffset = Config.Bind("Catalogue", "Offset", Vector2.zero, "Cultivator window position.");
-      AllBiomes = ce("AllBiomes", false, "Allow planted crops and saplings in any biome, including hot and cold climates.");
-      NoRoof = ce("AllowRoof", false, "Allow growth under a roof.");
-      NoSpace = ce("IgnoreSpacing", false, "Skip plant clearance checks.");
-      NoTilling = ce("NoTilling", false, "Allow crops on uncultivated soil.");
-      Indoors = ce("PlantOnFloors", false, "Allow plants on floors, even under a roof. Anchors new plantings.");
-      Debris = ce("RemoveWildDebris", false, "Allow the cultivator to clear wild branches, flint and stones without a refund.");
-      GrowTime = ce("GrowthTimeFactor", 1f, "Multiplier for crop and tree growth time.", new AcceptableValueRange<float>(.01f, 20f));
-      Radius = ce("SpacingFactor", 1f, "Multiplier for plant clearance.", new AcceptableValueRange<float>(.1f, 4f));
-      Regrow = ce("RegrowthMinutes", 0f, "Minutes between harvests of planted patches and bushes. Zero keeps native times.", new AcceptableValueRange<float>(0, 10080));
-      Yield = ce("HarvestAmount", 0, "Base yield per planted patch or bush. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
-      Crops = ce("CropYield", 0, "Base yield of newly planted crops. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
-      Seeds = ce("CropSeeds", 0, "Base yield of planted seed crops. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
-      TreeSeeds = ce("TreeSeedStack", 0, "Seed or cone quantity when a planted tree rolls its native seed drop. Zero keeps native amounts.", new AcceptableValueRange<int>(0, 50));
-      EnforceWild = ce("EnforceWildBiomes", false, "Restrict new wild plantings to the appropriate biomes.");
-      Shield = ce("RequireShielding", true, "Respect hot and cold exposure.");
-      Misc = ce("EnableMiscFlora", true, "Include ornamental flora and wall vines.");
-      ShowDebris = ce("EnableDebris", true, "Include stone, flint and branch recipes.");
-      Empty = ce("SpawnEmpty", false, "Start renewable patches empty. Wall vines always start empty unless overridden.");
-      Refund = ce("RecoverResources", false, "Return paid ingredients on removal. Wall vines recover wood by default.");
-      Snap = ce("SnappableVines", true, "Add four snap points to wall vines.");
-      Shoots = ce("ShowDormantPlants", true, "Show smaller plants between harvests.");
-      TargetPieces = ce("EnemiesTargetPieces", true, "Allow enemies to target ValhAllFlora pieces.");
-      TargetCrops = ce("EnemiesTargetCrops", true, "Allow enemies to target planted crops.");
-      SeedOverrides = ce("OverrideSeeds", false, "Override seed tables on supported trees including wild trees. Customize by species.");
-      CanRemoveFlora = ce("CanRemoveFlora", false, "Dismantle planted ornamental flora with the cultivator.");
+      AllBiomes = Garden("AllBiomes", false, "Allow planted crops and saplings in any biome, including hot and cold climates.");
+      NoRoof = Garden("AllowRoof", false, "Allow growth under a roof.");
+      NoSpace = Garden("IgnoreSpacing", false, "Skip plant clearance checks.");
+      NoTilling = Garden("NoTilling", false, "Allow crops on uncultivated soil.");
+      Indoors = Garden("PlantOnFloors", false, "Allow plants on floors, even under a roof. Anchors new plantings.");
+      Debris = Garden("RemoveWildDebris", false, "Allow the cultivator to clear wild branches, flint and stones without a refund.");
+      GrowTime = Garden("GrowthTimeFactor", 1f, "Multiplier for crop and tree growth time.", new AcceptableValueRange<float>(.01f, 20f));
+      Radius = Garden("SpacingFactor", 1f, "Multiplier for plant clearance.", new AcceptableValueRange<float>(.1f, 4f));
+      Regrow = Garden("RegrowthMinutes", 0f, "Minutes between harvests of planted patches and bushes. Zero keeps native times.", new AcceptableValueRange<float>(0, 10080));
+      Yield = Garden("HarvestAmount", 0, "Base yield per planted patch or bush. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
+      Crops = Garden("CropYield", 0, "Base yield of newly planted crops. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
+      Seeds = Garden("CropSeeds", 0, "Base yield of planted seed crops. Zero keeps native yield.", new AcceptableValueRange<int>(0, 50));
+      TreeSeeds = Garden("TreeSeedStack", 0, "Seed or cone quantity when a planted tree rolls its native seed drop. Zero keeps native amounts.", new AcceptableValueRange<int>(0, 50));
+      EnforceWild = Garden("EnforceWildBiomes", false, "Restrict new wild plantings to the appropriate biomes.");
+      Shield = Garden("RequireShielding", true, "Respect hot and cold exposure.");
+      Misc = Garden("EnableMiscFlora", true, "Include ornamental flora and wall vines.");
+      ShowDebris = Garden("EnableDebris", true, "Include stone, flint and branch recipes.");
+      Empty = Garden("SpawnEmpty", false, "Start renewable patches empty. Wall vines always start empty unless overridden.");
+      Refund = Garden("RecoverResources", false, "Return paid ingredients on removal. Wall vines recover wood by default.");
+      Snap = Garden("SnappableVines", true, "Add four snap points to wall vines.");
+      Shoots = Garden("ShowDormantPlants", true, "Show smaller plants between harvests.");
+      TargetPieces = Garden("EnemiesTargetPieces", true, "Allow enemies to target ValhAllFlora pieces.");
+      TargetCrops = Garden("EnemiesTargetCrops", true, "Allow enemies to target planted crops.");
+      SeedOverrides = Garden("OverrideSeeds", false, "Override seed tables on supported trees including wild trees. Customize by species.");
+      CanRemoveFlora = Garden("CanRemoveFlora", false, "Dismantle planted ornamental flora with the cultivator.");
       // Assigned after binding, so on a legacy migration it overrides whatever value was saved.
       if (legacy) CanRemoveFlora.Value = true;
-      TilledWild = ce("RequireCultivation", false, "Require cultivated ground for harvestable wild resources.");
+      TilledWild = Garden("RequireCultivation", false, "Require cultivated ground for harvestable wild resources.");
       PlantTimer = Config.Bind("Display", "PlantTimers", true, "Show plant growth timers.");
       HarvestTimer = Config.Bind("Display", "HarvestTimers", true, "Show pickable regrowth timers.");
-      Overrides = ce("Species", "", "Separate species with / and options with spaces. Example RaspberryBush cost=Raspberry:5 minutes=300 yield=1");
-      Extension = ce("FloraData", "", "Managed by ValhAllFlora from the host flora file.");
+      Overrides = Garden("Species", "", "Separate species with / and options with spaces. Example RaspberryBush cost=Raspberry:5 minutes=300 yield=1");
+      Extension = Garden("FloraData", "", "Managed by ValhAllFlora from the host flora file.");
       // When the host flora file is read, its encoded contents replace the saved value. This has
       // to happen before the legacy block, which decodes Extension.Value.
       if (Live.ReadFile(out var encoded)) Extension.Value = encoded;
@@ -258,6 +258,6 @@ public sealed partial class Plugin : BaseUnityPlugin
   /// Shared helper for garden rules. It places the entry in the Garden section, applies the
   /// optional range, and marks it admin-only for the configuration manager.
   /// </summary>
-  ConfigEntry<T> ce<T>(string name, T value, string description, AcceptableValueBase? limits = null) =>
+  ConfigEntry<T> Garden<T>(string name, T value, string description, AcceptableValueBase? limits = null) =>
     Config.Bind("Garden", name, value, new ConfigDescription(description, limits, new ConfigurationManagerAttributes { IsAdminOnly = true }));
 }

@@ -12,7 +12,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using BuildUI = global::BuildUi;
 
 namespace Ellavex.ValhAllFlora
 {
@@ -37,9 +36,7 @@ namespace Ellavex.ValhAllFlora
       if (!Index.TryGetValue(piece, out var item))
       {
         var id = Catalogue.Id(piece);
-        Recipe row = null;
-
-        Catalogue.Added.TryGetValue(piece, out row);
+        Catalogue.Added.TryGetValue(piece, out Recipe row);
 
         var tree = piece.TryGetComponent<Plant>(out var sapling) &&
                    sapling.m_grownPrefabs.Any(grown => grown && grown.GetComponent<TreeBase>());
